@@ -31,6 +31,9 @@ public abstract class ProgramBootstrapper
     /// </summary>
     public static IConfiguration Configuration { get; private set; } = default!;
 
+    /// <summary>The built host's services, set right after BuildHost.</summary>
+    public static IServiceProvider Services { get; private set; } = default!;
+
     // ── Template Method ───────────────────────────────────────────────────────
 
     public async Task RunAsync(string[] args)
@@ -49,6 +52,7 @@ public abstract class ProgramBootstrapper
         try
         {
             var host = BuildHost(args);
+            Services = host.Services;
 
             // Directory creation and run-on-startup configuration are started together and both
             // must finish before saved data is loaded; the RunOnStartup key comes from
@@ -77,7 +81,7 @@ public abstract class ProgramBootstrapper
                 // current machine name and version here.
                 userInfo.DesktopAuthToken = AddAppVersionToAuthToken(userInfo.DesktopAuthToken);
                 appData.UserInfo = userInfo;
-                await AppDataHelper.SaveAsync(appData, forceRealtime: true);
+                await AppDataHelper.SaveAsync(appData, immediate: true);
                 ApplyUserSession(userInfo);
                 LoggerService.LogToDesktopAuditFile($"User loaded. UserId: {CommonConsts.UserId}");
             }
@@ -179,7 +183,7 @@ public abstract class ProgramBootstrapper
         };
 
         appData.UserInfo = userInfo;
-        await AppDataHelper.SaveAsync(appData, forceRealtime: true);
+        await AppDataHelper.SaveAsync(appData, immediate: true);
 
         LoggerService.LogToDesktopAuditFile($"Login success. UserId: {loginResult.UserId}");
         return userInfo;

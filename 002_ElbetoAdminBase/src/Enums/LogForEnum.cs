@@ -30,6 +30,15 @@ namespace Elbeto.Admin.Base.Enums
         /// The idle variants sit apart from their bands, at 65 and 75.
         /// </summary>
         PrivateIdle = 65,
-        MeetingIdle = 75
+        MeetingIdle = 75,
+
+        Idle = 30,
+        Locked = 31,
+        SystemWaking = 32,
+        SystemWakingIdle = 33,
+        SystemLocked = 34,
+        SystemLockedIdle = 35,
+        BreakSystemWaking = 36,
+        BreakSystemWakingIdle = 37
     }
 }

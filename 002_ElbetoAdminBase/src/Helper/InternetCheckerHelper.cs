@@ -26,8 +26,9 @@ public static class InternetCheckerHelper
     };
 
     // A lightweight endpoint that returns HTTP 204 (No Content) when the internet is reachable.
-    // Used as a connectivity check URL because it is highly reliable and simple to test.
-    private const string ConnectivityCheckUrl = @"https://www.gstatic.com/generate_204";
+    // Used as a connectivity check URL because it is highly reliable and simple to test; the
+    // program may point it elsewhere at start.
+    public static string ConnectivityCheckUrl = @"https://www.gstatic.com/generate_204";
 
     /// <summary>
     /// Checks if the device has any active network connection.

@@ -14,7 +14,6 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 using Elbeto.Admin.Base.Common;
 using Elbeto.Admin.Base.Dtos;
 using Elbeto.Admin.Base.Enums;
