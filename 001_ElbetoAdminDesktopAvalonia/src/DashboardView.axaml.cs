@@ -63,7 +63,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
             SetStartStopBtnProperties();
             // Not awaited: the constructor returns and sets isInitialized before the auto-start
             // check finishes.
-            _ = _dashboardViewModel.CheckAutoStart();
+            _dashboardViewModel.CheckAutoStart();
             _dashboardViewModel.isInitialized = true;
             _ = GetNewsAlertData();
         }
@@ -155,7 +155,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
                 {
 
                     case "Working":
-                        SharedTimer.CurrentAppMode = LogForEnum.Work;
+                        SharedTimer.CurrentAppMode = LogForEnum.Working;
                         break;
 
                     case "Private":

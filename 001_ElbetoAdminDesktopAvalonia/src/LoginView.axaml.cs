@@ -278,8 +278,8 @@ namespace Elbeto.Admin.Desktop.Avalonia
 
         private void ToggleLoginMode_Click(object? sender, RoutedEventArgs e)
         {
-            // The flag is flipped, not read from the sender. It stays in step because a selection
-            // change in the LoginMode group raises Checked only on the newly checked button.
+            // The flag is flipped, not read from the sender. It stays in step because only the token
+            // button reports its IsChecked changes, once for every switch of the LoginMode group.
             _isTokenMode = !_isTokenMode;
             _logger.Logger.Info($"Login mode toggled. TokenMode={_isTokenMode}");
 

@@ -87,7 +87,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Common
                 // thread without waiting, because the profile view model feeds bound controls.
                 Dispatcher.UIThread.Post(() =>
                 {
-                    var newsAlertVm = new NewsAlertViewModel(newsAlertId, title, description, isShowBackBtn: true, _newsAlertService);
+                    var newsAlertVm = new NewsAlertViewModel(newsAlertId, title, description, isDashboardHit: true, _newsAlertService);
                     _userProfileViewModel.AddNewsAlert(newsAlertId, title, description);
                 });
             });

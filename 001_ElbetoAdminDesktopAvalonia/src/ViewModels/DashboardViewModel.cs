@@ -26,6 +26,8 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
         public string ActivityText { get; set; }
         public bool HasScreenshot => Screenshots.Count > 0;
         public bool ShowNoScreenshot => Screenshots.Count == 0;
+        public string NoScreenshotMessage => "No snapshots yet";
+        public string ScreenshotCountText => $"{Screenshots.Count} of 5";
 
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -206,9 +208,9 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             {
                 return Helpers.SharedTimer.CurrentAppMode switch
                 {
-                    LogForEnum.WorkingRequiredHours => Common.DesktopTrackerVariable.WorkingMode,
-                    LogForEnum.PrivateActivity => Common.DesktopTrackerVariable.PrivateMode,
-                    LogForEnum.Meetings => Common.DesktopTrackerVariable.MeetingMode,
+                    LogForEnum.Working => Common.DesktopTrackerVariable.WorkingMode,
+                    LogForEnum.Private => Common.DesktopTrackerVariable.PrivateMode,
+                    LogForEnum.Meeting => Common.DesktopTrackerVariable.MeetingMode,
                     _ => Common.DesktopTrackerVariable.WorkingMode
                 };
             }
@@ -285,6 +287,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             {
                 OnPropertyChanged(nameof(HasScreenshot));
                 OnPropertyChanged(nameof(ShowNoScreenshot));
+                OnPropertyChanged(nameof(ScreenshotCountText));
                 OnPropertyChanged(nameof(Dot0));
                 OnPropertyChanged(nameof(Dot1));
                 OnPropertyChanged(nameof(Dot2));
@@ -468,7 +471,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                                 await Dispatcher.UIThread.InvokeAsync(() =>
                                 {
                                     // Don't wait for the popup to close - let it run in background
-                                    _ = UserAttentivenessView.ShowPopup(_userAttentivenessViewModel);
+                                    UserAttentivenessView.ShowPopup(_userAttentivenessViewModel);
                                 });
                             }
                         }

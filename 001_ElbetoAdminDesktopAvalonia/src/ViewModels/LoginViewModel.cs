@@ -6,7 +6,6 @@
  * unchanged, so the caller handles failures and any extra steps.
  */
 using Elbeto.Admin.Base.Dtos;
-using Elbeto.Admin.Base.ViewModels;
 using Elbeto.Admin.Desktop.Avalonia.Models.Authentication;
 using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Authentication;

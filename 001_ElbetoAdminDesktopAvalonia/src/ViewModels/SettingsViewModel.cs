@@ -22,7 +22,6 @@ using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Loggers;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Authentication;
 using static Elbeto.Admin.Desktop.Avalonia.Helpers.DialogHelper;
 using Elbeto.Admin.DesktopLite.CrossPlatform.Helper;
-using Elbeto.Admin.Desktop.Avalonia.Services.APIService.SignalR;
 using Microsoft.Extensions.Configuration;
 
 namespace Elbeto.Admin.Desktop.Avalonia.ViewModels

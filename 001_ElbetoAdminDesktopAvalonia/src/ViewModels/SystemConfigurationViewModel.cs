@@ -20,7 +20,6 @@ using Elbeto.Admin.Desktop.Avalonia.Models.SystemConfiguration;
 using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Loggers;
 using Elbeto.Admin.DesktopLite.CrossPlatform.Helper;
-using Elbeto.Admin.DesktopLite.CrossPlatform.IHelper;
 
 namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
 {

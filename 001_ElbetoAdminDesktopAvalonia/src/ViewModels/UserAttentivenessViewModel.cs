@@ -63,7 +63,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                 var res = await APIRequestHelper.PostAPI(dto, ApiUrlHelper.AvaloniaUrls.UserAttentivenessUrl.CreateLogAPI, "Create User Attentiveness Log");
                 if (!res.IsSuccessStatusCode)
                 {
-                    _userAttentivenessRepository.AddOrUpdate(dto);
+                    _userAttentivenessRepository.AddOrUpdate(dto, false);
                 }
                 _trackerRepository.RemoveUsedUserAttentivenessSlots(dto.QuestionShownAt);
                 SharedTimer.RemoveUserAttentivenessUsedSlot(dto.QuestionShownAt);

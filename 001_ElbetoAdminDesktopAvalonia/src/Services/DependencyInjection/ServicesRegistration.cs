@@ -18,6 +18,7 @@ using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Settings;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.TrackerLog;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.UserProfile;
 using Environment = System.Environment;
+using LoggerService = Elbeto.Admin.Desktop.Avalonia.Services.APIService.Loggers.LoggerService;
 
 namespace Elbeto.Admin.Desktop.Avalonia.Services.DependencyInjection
 {

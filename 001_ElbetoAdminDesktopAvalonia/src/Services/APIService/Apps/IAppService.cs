@@ -9,5 +9,5 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Apps;
 
 public interface IAppService : IApiService
 {
-    Task<(List<NameValueDto>, bool)> GetAppsFromServer();
+    Task<(List<NameValueDto> apps, bool isUnauthorized)> GetAppsFromServer();
 }

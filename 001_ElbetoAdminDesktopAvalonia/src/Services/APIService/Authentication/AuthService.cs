@@ -8,7 +8,6 @@
  */
 using System.Net;
 using System.Text.Json;
-using Elbeto.Admin.Base.CommonType;
 using Elbeto.Admin.Base.Dtos;
 using Elbeto.Admin.Base.Helper;
 using Elbeto.Admin.Desktop.Avalonia.Common;

@@ -6,7 +6,6 @@
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Elbeto.Admin.Base.Dtos;
-using Elbeto.Admin.Desktop.Avalonia.Exceptions;
 using Elbeto.Admin.Desktop.Avalonia.Models.Authentication;
 
 namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Authentication
@@ -15,6 +14,6 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Authentication
     {
         Task<AuthenticateApiResponseModel<AuthenticateResultModel>> LoginAsync(LoginModel loginData);
         Task<AuthenticateApiResponseModel<AuthenticateResultModel>> LoginWithDesktopAuthTokenAsync(DesktopAuthTokenRequestModel input);
-        Task<(TrackerSettingsDto, bool)> GetTrackerSettingsAsync();
+        Task<(TrackerSettingsDto Result, bool Unauthorized)> GetTrackerSettingsAsync();
     }
 }

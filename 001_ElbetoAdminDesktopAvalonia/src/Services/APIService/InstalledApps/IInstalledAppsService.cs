@@ -11,6 +11,6 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.InstalledApps
     public interface IInstalledAppsService : IApiService
     {
         List<InstalledAppDto> GetLocalInstalledApps();
-        Task<(bool, bool)> SendInstalledAppsToServerAsync(long userId, List<InstalledAppDto> apps);
+        Task<(bool success, bool unauthorized)> SendInstalledAppsToServerAsync(long userId, List<InstalledAppDto> apps);
     }
 }

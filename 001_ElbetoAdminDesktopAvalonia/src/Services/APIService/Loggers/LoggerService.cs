@@ -3,7 +3,6 @@
  */
 using NLog;
 using System.Runtime.CompilerServices;
-using Elbeto.Admin.Base.CommonType;
 
 namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Loggers
 {

@@ -8,6 +8,7 @@ using System.Text.Json;
 using Elbeto.Admin.Base.Dtos;
 using Elbeto.Admin.Base.Helper;
 using Elbeto.Admin.Desktop.Avalonia.Common;
+using Elbeto.Admin.Desktop.Avalonia.Models.Authentication;
 
 namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.NewsAlert
 {

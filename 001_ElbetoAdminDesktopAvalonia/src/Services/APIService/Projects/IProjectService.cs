@@ -4,7 +4,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Elbeto.Admin.Base.Dtos;
-using Elbeto.Admin.Desktop.Avalonia.Exceptions;
 
 namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Projects;
 

@@ -7,5 +7,5 @@ using Elbeto.Admin.Base.Dtos;
 namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Settings;
 public interface ISettingService : IApiService
 {
-    Task<(TrackerSettingsDto, bool)> GetTrackerSettingsAsync();
+    Task<(TrackerSettingsDto TrackerSettingsDto, bool IsUnauthorized)> GetTrackerSettingsAsync();
 }

@@ -8,6 +8,6 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.UserProfile
 {
     public interface IUserProfileService : IApiService
     {
-        Task<(UserProfileDetailsDto, bool)> GetUserProfileAsync();
+        Task<(UserProfileDetailsDto UserProfileDetailsDto, bool IsUnauthorized)> GetUserProfileAsync();
     }
 }
