@@ -17,12 +17,14 @@ namespace Elbeto.Admin.Desktop.Avalonia;
 public class Program : ProgramBootstrapper
 {
     private static FileStream? _instanceLock;
+    private bool _isFirstInstance;
 
     [STAThread]
     public static void Main(string[] args)
     {
-        new Program().RunAsync(args).GetAwaiter().GetResult();
-        if (_instanceLock == null)
+        var program = new Program();
+        program.RunAsync(args).GetAwaiter().GetResult();
+        if (!program._isFirstInstance)
         {
             Console.WriteLine("Application already running.");
             return;
@@ -41,7 +43,7 @@ public class Program : ProgramBootstrapper
             Directory.CreateDirectory(CommonConsts.BaseDirectory);
             _instanceLock = new FileStream(Path.Combine(CommonConsts.BaseDirectory, "instance.lock"),
                 FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-            return true;
+            return _isFirstInstance = true;
         }
         catch (IOException)
         {

@@ -8,7 +8,7 @@ namespace Elbeto.Admin.Base;
 public static class CommonConsts
 {
     public static readonly string BaseDirectory = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ElbetoTeams");
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ElbetoTeams");
 
     public static readonly string AppDataFile = Path.Combine(BaseDirectory, "appdata.dat");
     public static readonly string TokenFile = Path.Combine(BaseDirectory, "token.json");

@@ -10,7 +10,7 @@ public static class DesktopTrackerVariable
     public const string ScreenShotFolderName = "ScreenShots";
 
     public static readonly string DbPath = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
         ElbetoDesktopTrackerFolderParent, "ElbetoTeams.db");
 
     public const string DesktopAppsTable = "DesktopApps";
