@@ -37,6 +37,8 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             }
         }
         public int NewNewsAlertCount =>NewsAlertList.Count(a => a.IsRead != false);
+        // The navigation bar's dot binds this name with this view model as its DataContext.
+        public int NotificationCount => NewNewsAlertCount;
 
         private IUserProfileService _authUserProfileService { get; set; }
         private ISettingService _settingService { get; set; }
@@ -59,6 +61,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             NewsAlertList.CollectionChanged += (_,_) =>
             {
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(NewNewsAlertCount)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(NotificationCount)));
             };
 
             SharedTimer.UpdateDetected += () =>
@@ -143,8 +146,9 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             {
                 Id = newsAlertId,
                 Title = title,
-                Description = description,
-                IsRead = false
+                Description = description
+                // IsRead stays null, as the server sends unread alerts; false is what the list and
+                // NewNewsAlertCount leave out.
             });
         }
 
