@@ -91,9 +91,14 @@ namespace Elbeto.Admin.Desktop.Avalonia
         public async void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
             // Only checkboxes whose Tag holds an int alert id change the selection; any other
-            // sender is ignored.
+            // sender is ignored. IsCheckedChanged reports both ways, so an untick removes the id.
             if (sender is CheckBox checkBox && checkBox.Tag is int id)
             {
+                if (checkBox.IsChecked != true)
+                {
+                    await _userProfileViewModel.RemoveNewsAlertId(id);
+                    return;
+                }
                 await _userProfileViewModel.selecteNewsAlertId(id);
             }
         }
