@@ -76,12 +76,19 @@ public partial class SettingsView : UserControl, INotifyPropertyChanged
     private void OnUpdateClick(object? sender, PointerPressedEventArgs e)
     {
         // UseShellExecute lets the operating system open the address with its default handler
-        // instead of trying to run it as an executable.
-        Process.Start(new ProcessStartInfo
+        // instead of trying to run it as an executable; with no handler the click does nothing,
+        // as the footer's links do.
+        try
         {
-            FileName = "https://updates.example/teams/download/",
-            UseShellExecute = true
-        });
+            Process.Start(new ProcessStartInfo
+            {
+                FileName = "https://updates.example/teams/download/",
+                UseShellExecute = true
+            });
+        }
+        catch (Exception)
+        {
+        }
     }
 
 }

@@ -31,12 +31,19 @@ namespace Elbeto.Admin.Desktop.Avalonia
         private void OpenUrl(string url)
         {
             // UseShellExecute lets the operating system choose the default handler for the address
-            // scheme. Without it, the address would be started as an executable file.
-            Process.Start(new ProcessStartInfo
+            // scheme. Without it, the address would be started as an executable file. With no
+            // handler the click does nothing, as the footer's links do.
+            try
             {
-                FileName = url,
-                UseShellExecute = true
-            });
+                Process.Start(new ProcessStartInfo
+                {
+                    FileName = url,
+                    UseShellExecute = true
+                });
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }
