@@ -204,12 +204,14 @@ public class SettingRepository : ISettingRepository, IDbOnlyService
 
     public string GetLastSyncTime()
     {
-        var fields = new List<string> { "LastSyncTime" };
+        var fields = new List<string> { "Value" };
 
-        var record = _db.GetLatest(DesktopSettingTableName, fields);
-        // Returns an empty string when no record comes back or the record has no LastSyncTime
-        // entry.
-        return record != null && record.TryGetValue("LastSyncTime", out var value)
+        // The time is the Value of the row SaveSettings names LastSyncTime; the table has no
+        // LastSyncTime column.
+        var record = _db.GetByPredicate(DesktopSettingTableName, fields, "[Name] = @Name",
+            new Dictionary<string, object> { ["Name"] = "App.TenantManagement.TrackerSettings.LastSyncTime" }).FirstOrDefault();
+        // Returns an empty string when no record comes back or the record has no Value entry.
+        return record != null && record.TryGetValue("Value", out var value)
             ? value.ToString()!
             : string.Empty;
     }
