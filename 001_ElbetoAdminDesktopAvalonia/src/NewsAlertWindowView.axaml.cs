@@ -241,11 +241,11 @@ namespace Elbeto.Admin.Desktop.Avalonia
         }
 
         /// <summary>
-        /// Navigates to DashboardView.
+        /// Navigates back to UserProfileView.
         /// </summary>
         private void BackToUserProfile_Click(object? sender, RoutedEventArgs e)
         {
-            _navigator.Navigate<DashboardView>();
+            _navigator.Navigate<UserProfileView>();
         }
 
         private void NewsAlertRow_PointerPressed(object? sender, PointerPressedEventArgs e)
