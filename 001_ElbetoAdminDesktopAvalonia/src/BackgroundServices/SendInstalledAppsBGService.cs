@@ -59,7 +59,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.BackgroundServices
             }
         }
 
-        private async Task TrySendAsync()
+        internal async Task TrySendAsync()
         {
             try
             {
