@@ -162,8 +162,8 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                 return;
 
             // Each stored row is turned back into a DTO by converting its column values, with
-            // QuestionShownAt marked as local time. On success Delete is called with the user id.
-            // A failed or throwing post moves on to the next row without calling it.
+            // QuestionShownAt marked as local time. On success the row is marked submitted.
+            // A failed or throwing post moves on to the next row and leaves it unsubmitted.
             foreach (var log in logs)
             {
                 var dto = new CreateUserAttentivenessLogDto
@@ -180,7 +180,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                     var res = await APIRequestHelper.PostAPI(dto, ApiUrlHelper.AvaloniaUrls.UserAttentivenessUrl.CreateLogAPI, "Retry User Attentiveness Log");
                     if (res.IsSuccessStatusCode)
                     {
-                        _userAttentivenessRepository.Delete(dto.UserId.Value);
+                        _userAttentivenessRepository.AddOrUpdate(dto, true);
                     }
                 }
                 catch { }
