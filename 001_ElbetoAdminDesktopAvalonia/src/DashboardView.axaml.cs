@@ -89,7 +89,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
             }
             // If the control is not hosted in a MainWindow, the tracker calls are skipped but the
             // button is still repainted below.
-            var mainWindow = this.VisualRoot as MainWindow;
+            var mainWindow = TopLevel.GetTopLevel(this) as MainWindow;
 
             if (!SharedTimer.IsStart)
             { 
@@ -219,7 +219,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
 
             // Modal when hosted in a window. Otherwise the preview opens non-modal, and
             // CenterOwner has no owner to center on.
-            if (this.VisualRoot is Window owner)
+            if (TopLevel.GetTopLevel(this) is Window owner)
             {
                 await imageWindow.ShowDialog(owner);
             }

@@ -73,7 +73,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                 _activity = value; 
                 Helpers.SharedTimer.Activity = value;
                 ActivityText = Helpers.SharedTimer.Activity; 
-                if (isInitialized) 
+                if (isInitialized && Helpers.SharedTimer.IsStart) 
                     IsActivityChanged = true; 
                 OnPropertyChanged(nameof(Activity)); 
             } 
