@@ -826,8 +826,11 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             }
         }
 
-        public Task<bool> CheckZeroClick() 
+        public async Task<bool> CheckZeroClick() 
         {
+            // Right after sign-in the settings may still be on their way from the server.
+            if (_trackerSettings == null)
+                await LoadTrackerSettingsAsync();
             var isZeroClick = _trackerSettings?.IsZeroClick ?? false;
             if (isZeroClick)
             {
@@ -839,7 +842,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                 Helpers.SharedTimer.isZeroClickEnable = false;
             }
 
-            return Task.FromResult(isZeroClick);
+            return isZeroClick;
         }
 
         private void NewsAlertList_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) 
