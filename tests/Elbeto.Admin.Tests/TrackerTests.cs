@@ -1,0 +1,162 @@
+/*
+ * Tracking: start and stop write encrypted tracker logs that the sync uploads and deletes, a log
+ * the server rejects stays on disk, idle time switches the dashboard's tracking to idle and back,
+ * and stopping logs the stop kind of the current mode.
+ */
+using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
+using Elbeto.Admin.Base.Dtos;
+using Elbeto.Admin.Base.Enums;
+using Elbeto.Admin.Base.Helper;
+using Elbeto.Admin.Desktop.Avalonia;
+using Elbeto.Admin.Desktop.Avalonia.Common;
+using Elbeto.Admin.Desktop.Avalonia.Helpers;
+using Elbeto.Admin.Desktop.Avalonia.Services.APIService.TrackerLog;
+using Elbeto.Admin.Desktop.Avalonia.ViewModels;
+using Elbeto.Admin.DesktopLite.CrossPlatform.Helper;
+
+namespace Elbeto.Admin.Tests;
+
+[Collection("app")]
+public class TrackerTests
+{
+    private readonly AppFixture _app = AppFixture.Instance;
+
+    private static readonly string LogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+        DesktopTrackerVariable.ElbetoDesktopTrackerFolderParent, DesktopTrackerVariable.ScreenShotFolderName);
+
+    /// <summary>The tracker logs on disk that are not in <paramref name="before"/>, oldest first.</summary>
+    private static List<(string Path, TrackerLogDTO Log)> NewLogs(ISet<string> before) =>
+        (Directory.Exists(LogFolder) ? Directory.GetFiles(LogFolder, "*.trkd", SearchOption.AllDirectories) : [])
+        .Where(f => !before.Contains(f))
+        .Select(f => (f, JsonSerializer.Deserialize<TrackerLogDTO>(EncryptionDecryptionHelper.Decrypt(File.ReadAllText(f)))!))
+        .OrderBy(l => l.Item2.Timestamp).ToList();
+
+    private static HashSet<string> LogsNow() => NewLogs(new HashSet<string>()).Select(l => l.Path).ToHashSet();
+
+    private static async Task<MainWindowViewModel> SignedInMainViewModel()
+    {
+        var main = Program.Services.GetRequiredService<MainWindowViewModel>();
+        Assert.True(await main.ValidateUserAsync());
+        return main;
+    }
+
+    private static async Task WaitFor(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && !condition(); i++) await Task.Delay(100);
+    }
+
+    [Fact]
+    public async Task Start_and_stop_write_logs_that_the_sync_uploads_and_deletes()
+    {
+        var main = await SignedInMainViewModel();
+        var before = LogsNow();
+        SharedTimer.Activity = "Writing tests";
+        await main.StartTracker();
+        await main.StopTracker(SharedTimer.GetLogforEnumForStopTimer());
+
+        var written = NewLogs(before);
+        Assert.Equal([LogForEnum.Start, LogForEnum.Stop], written.Select(l => l.Log.LogFor));
+        Assert.All(written, l => Assert.Equal(("Writing tests", AppFixture.AliceId), (l.Log.Activity, l.Log.UserId)));
+
+        await Task.Delay(3500); // files younger than three seconds may still be being written
+        await Program.Services.GetRequiredService<ITrackerLogService>().SendTrackerLogDataToServerAsync(AppFixture.AliceId);
+
+        Assert.All(written, l => Assert.False(File.Exists(l.Path)));
+        Assert.All(written, l => Assert.True(File.Exists(Path.Combine(_app.ServerDataDir, "trackerlogs", "101", l.Log.FileName + ".json"))));
+    }
+
+    [Fact]
+    public async Task A_log_the_server_rejects_stays_on_disk_while_the_accepted_one_goes()
+    {
+        var folder = Path.Combine(LogFolder, DateTime.Now.ToString("yyyy-MM-dd"));
+        Directory.CreateDirectory(folder);
+        string Write(string fileName)
+        {
+            var path = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".trkd");
+            var log = new TrackerLogDTO { FileName = fileName, UserId = AppFixture.AliceId, LogFor = LogForEnum.Start, Timestamp = DateTime.Now, Activity = "a" };
+            File.WriteAllText(path, EncryptionDecryptionHelper.Encrypt(JsonSerializer.Serialize(log)));
+            return path;
+        }
+        var accepted = Write("accepted-" + Guid.NewGuid().ToString("N"));
+        var rejected = Write("../rejected"); // the stand-in refuses a file name with a folder in it
+        try
+        {
+            await Task.Delay(3500);
+            await Program.Services.GetRequiredService<ITrackerLogService>().SendTrackerLogDataToServerAsync(AppFixture.AliceId);
+
+            Assert.False(File.Exists(accepted));
+            Assert.True(File.Exists(rejected));
+        }
+        finally
+        {
+            File.Delete(rejected);
+        }
+    }
+
+    [Fact]
+    public async Task Idle_past_the_idle_time_switches_tracking_to_idle_and_input_switches_it_back()
+    {
+        var readIdleTime = IdleTimeDetectionHelper.ReadIdleTime;
+        _app.OnUi(() => Program.Services.GetRequiredService<DashboardViewModel>());
+        var main = await SignedInMainViewModel();
+        var before = LogsNow();
+        List<LogForEnum> Kinds() => NewLogs(before).Select(l => l.Log.LogFor).Where(k => k != LogForEnum.SaveScreenShot).ToList();
+        try
+        {
+            IdleTimeDetectionHelper.ReadIdleTime = () => TimeSpan.FromHours(1);
+            await main.StartTracker();
+            await WaitFor(() => Kinds().Contains(LogForEnum.WorkingIdle));
+            Assert.Equal([LogForEnum.Start, LogForEnum.Stop, LogForEnum.WorkingIdle], Kinds());
+
+            IdleTimeDetectionHelper.ReadIdleTime = () => TimeSpan.Zero;
+            await WaitFor(() => Kinds().Count == 5);
+            Assert.Equal([LogForEnum.Start, LogForEnum.Stop, LogForEnum.WorkingIdle, LogForEnum.WorkingIdle, LogForEnum.Start], Kinds());
+            Assert.True(SharedTimer.IsStart);
+        }
+        finally
+        {
+            IdleTimeDetectionHelper.ReadIdleTime = readIdleTime;
+            await main.StopTracker(SharedTimer.GetLogforEnumForStopTimer());
+        }
+    }
+
+    [Fact]
+    public void Idle_counts_from_the_tenant_idle_time_and_only_in_the_modes_it_allows()
+    {
+        var readIdleTime = IdleTimeDetectionHelper.ReadIdleTime;
+        var settings = new TrackerSettingsDto { IdleTime = IdleTimeEnum.two, IsPrivateIdle = false, IsMeetingIdle = true };
+        try
+        {
+            IdleTimeDetectionHelper.ReadIdleTime = () => TimeSpan.FromSeconds(119);
+            Assert.False(IdleTimeDetectionHelper.CheckSystemIsIdle(settings, LogForEnum.Working));
+
+            IdleTimeDetectionHelper.ReadIdleTime = () => TimeSpan.FromMinutes(2);
+            Assert.True(IdleTimeDetectionHelper.CheckSystemIsIdle(settings, LogForEnum.Working));
+            Assert.False(IdleTimeDetectionHelper.CheckSystemIsIdle(settings, LogForEnum.Private));
+            Assert.True(IdleTimeDetectionHelper.CheckSystemIsIdle(settings, LogForEnum.Meeting));
+        }
+        finally
+        {
+            IdleTimeDetectionHelper.ReadIdleTime = readIdleTime;
+        }
+    }
+
+    [Fact]
+    public void Stopping_takes_the_stop_kind_of_the_current_mode()
+    {
+        try
+        {
+            SharedTimer.CurrentAppMode = LogForEnum.Private;
+            Assert.Equal(LogForEnum.StopAsPrivate, SharedTimer.GetLogforEnumForStopTimer());
+            SharedTimer.CurrentAppMode = LogForEnum.Meeting;
+            Assert.Equal(LogForEnum.StopAsInMeeting, SharedTimer.GetLogforEnumForStopTimer());
+            SharedTimer.CurrentAppMode = LogForEnum.Working;
+            Assert.Equal(LogForEnum.Stop, SharedTimer.GetLogforEnumForStopTimer());
+        }
+        finally
+        {
+            SharedTimer.CurrentAppMode = LogForEnum.Working;
+        }
+    }
+}
