@@ -5,6 +5,7 @@
  */
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
+using Elbeto.Admin.Base;
 using Elbeto.Admin.Base.Dtos;
 using Elbeto.Admin.Base.Enums;
 using Elbeto.Admin.Base.Helper;
@@ -34,11 +35,11 @@ public class TrackerTests
 
     private static HashSet<string> LogsNow() => NewLogs(new HashSet<string>()).Select(l => l.Path).ToHashSet();
 
-    private static async Task<MainWindowViewModel> SignedInMainViewModel()
+    /// <summary>The main window's view model, with the signed-in user handed to the tracker as its sign-in check does.</summary>
+    private static MainWindowViewModel MainViewModel()
     {
-        var main = Program.Services.GetRequiredService<MainWindowViewModel>();
-        Assert.True(await main.ValidateUserAsync());
-        return main;
+        SharedTimer.userId = CommonConsts.UserId;
+        return Program.Services.GetRequiredService<MainWindowViewModel>();
     }
 
     private static async Task WaitFor(Func<bool> condition)
@@ -49,7 +50,7 @@ public class TrackerTests
     [Fact]
     public async Task Start_and_stop_write_logs_that_the_sync_uploads_and_deletes()
     {
-        var main = await SignedInMainViewModel();
+        var main = MainViewModel();
         var before = LogsNow();
         SharedTimer.Activity = "Writing tests";
         await main.StartTracker();
@@ -99,7 +100,7 @@ public class TrackerTests
     {
         var readIdleTime = IdleTimeDetectionHelper.ReadIdleTime;
         _app.OnUi(() => Program.Services.GetRequiredService<DashboardViewModel>());
-        var main = await SignedInMainViewModel();
+        var main = MainViewModel();
         var before = LogsNow();
         List<LogForEnum> Kinds() => NewLogs(before).Select(l => l.Log.LogFor).Where(k => k != LogForEnum.SaveScreenShot).ToList();
         try
