@@ -235,6 +235,6 @@ public partial class MainWindow : Window
         // tracker stops.
         _dashboardViewModel.ActivityTrackedTime = DateTime.Today;
         await StopTracker();
-        _mainWindowViewModel.Logout();
+        await _mainWindowViewModel.Logout();
     }
 }

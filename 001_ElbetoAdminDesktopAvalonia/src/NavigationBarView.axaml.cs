@@ -46,7 +46,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
             }
 
             // When the root isn't a MainWindow, the highlight still moves but nothing navigates.
-            if (VisualRoot is MainWindow mainWindow)
+            if (TopLevel.GetTopLevel(this) is MainWindow mainWindow)
             {
                 navigateAction(mainWindow);
             }
