@@ -14,6 +14,7 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Elbeto.Admin.Base.Dtos;
+using Elbeto.Admin.Desktop.Avalonia.Common;
 using Elbeto.Admin.Desktop.Avalonia.Helpers;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Loggers;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Navigation;
@@ -215,9 +216,17 @@ public partial class MainWindow : Window
         await _userAttentivenessViewModel.RetryUnsubmittedLogsAsync();
     }
 
-    public void RegisterSignalRService()
+    public async void RegisterSignalRService()
     {
         _logger.Logger.Info("RegisterSignalRService invoked");
+        try
+        {
+            await _serviceProvider.GetRequiredService<ISignalRClient>().Start();
+        }
+        catch (Exception ex)
+        {
+            _logger.Logger.Error(ex, "SignalR connection failed");
+        }
     }
 
     public async Task StopTracker()

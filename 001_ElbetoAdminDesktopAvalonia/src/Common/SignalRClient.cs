@@ -4,8 +4,9 @@
  * name and only then connects. Each handler that acts checks the pushed user-id list against the
  * id from the user profile repository and ignores messages meant for others. News alerts go into
  * the user profile view model on the UI thread, system configuration requests upload the local
- * configuration and then show a confirmation box, and settings requests are passed to the settings
- * view model. SendMessageToWeb uses the same connection, so Start must have run first.
+ * configuration and then show a confirmation box, project-list requests reload the dashboard's
+ * projects from the server, and settings requests are passed to the settings view model.
+ * SendMessageToWeb uses the same connection, so Start must have run first.
  */
 using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService;
@@ -42,9 +43,11 @@ namespace Elbeto.Admin.Desktop.Avalonia.Common
         private INewsAlertService _newsAlertService;
         private UserProfileViewModel _userProfileViewModel;
         private readonly INavigationService _navigator;
+        private readonly DashboardViewModel _dashboardViewModel;
 
-        public SignalRClient(IUserProfileRepository userProfileRepository, SettingsViewModel settingsViewModel, SystemConfigurationViewModel systemConfigurationViewModel, INewsAlertService newsAlertService, UserProfileViewModel userProfileViewModel, INavigationService navigator)
+        public SignalRClient(IUserProfileRepository userProfileRepository, SettingsViewModel settingsViewModel, SystemConfigurationViewModel systemConfigurationViewModel, INewsAlertService newsAlertService, UserProfileViewModel userProfileViewModel, INavigationService navigator, DashboardViewModel dashboardViewModel)
         {
+            _dashboardViewModel = dashboardViewModel;
             _settingsViewModel = settingsViewModel;
             _userProfileRepository = userProfileRepository;
             _systemConfigurationViewModel = systemConfigurationViewModel;
@@ -54,11 +57,16 @@ namespace Elbeto.Admin.Desktop.Avalonia.Common
         }
 
         /// <summary>
-        /// Each call builds and stores a new connection. Handlers are registered before StartAsync
-        /// so that messages arriving right after the connection opens are already dispatched.
+        /// Each call closes the previous connection, so its handlers no longer fire, then builds
+        /// and stores a new one. Handlers are registered before StartAsync so that messages
+        /// arriving right after the connection opens are already dispatched.
         /// </summary>
         public async Task Start()
         {
+            if (_connection != null)
+            {
+                await _connection.DisposeAsync();
+            }
             _connection = new HubConnectionBuilder()
 
                  .WithUrl(_apiUrl)
@@ -120,8 +128,15 @@ namespace Elbeto.Admin.Desktop.Avalonia.Common
                 }
             });
 
-            _connection.On<List<long>>("ProjectListSyncRequestFromWeb", (userIdList) =>
+            _connection.On<List<long>>("ProjectListSyncRequestFromWeb", async (userIdList) =>
             {
+                long userId = _userProfileRepository.GetUserId();
+                if (!userIdList.Contains(userId))
+                {
+                    return;
+                }
+                // The reload refills the dashboard's bound project list, so it runs on the UI thread.
+                await Dispatcher.UIThread.InvokeAsync(_dashboardViewModel.LoadProjectsFromServer);
             });
 
             // The whole list is passed on, so the user check happens inside

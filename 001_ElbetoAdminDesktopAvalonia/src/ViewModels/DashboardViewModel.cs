@@ -681,7 +681,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
         }
         #endregion
 
-        private async Task LoadProjectsFromServer()
+        internal async Task LoadProjectsFromServer()
         {
             var (serverProjects, isUnAuthorized) = await _projectService.GetProjectsFromServer(); 
             if (isUnAuthorized)
