@@ -1,0 +1,113 @@
+/*
+ * Sign in and out through the login window's view model and the main window's view model, against
+ * the stand-in server. Each test leaves alice signed in with the session the start gave her.
+ */
+using Microsoft.Extensions.DependencyInjection;
+using Elbeto.Admin.Base;
+using Elbeto.Admin.Base.Dtos;
+using Elbeto.Admin.Base.Helper;
+using Elbeto.Admin.Desktop.Avalonia;
+using Elbeto.Admin.Desktop.Avalonia.Helpers;
+using Elbeto.Admin.Desktop.Avalonia.Models.Authentication;
+using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
+using Elbeto.Admin.Desktop.Avalonia.ViewModels;
+
+namespace Elbeto.Admin.Tests;
+
+[Collection("app")]
+public class SignInTests : IDisposable
+{
+    private readonly AppFixture _app = AppFixture.Instance;
+    private readonly string _startToken = CommonConsts.DesktopAuthToken;
+
+    private static T Get<T>() => Program.Services.GetRequiredService<T>();
+
+    private static LoginModel Alice(string password = "alice-pass") => new() { UserName = "alice", Password = password };
+
+    [Fact]
+    public async Task Password_sign_in_opens_the_session_with_the_users_name()
+    {
+        var result = await Get<LoginViewModel>().LoginAsync(Alice());
+        var main = Get<MainWindowViewModel>();
+
+        Assert.True(result!.Success);
+        Assert.True(await main.ValidateUserAsync());
+        Assert.Equal("Alice Archer", main.UserFullName);
+        Assert.Equal(AppFixture.AliceId, SharedTimer.userId);
+        Assert.Equal(result.Result.DesktopAuthToken, APIRequestHelper.DesktopAuthToken);
+    }
+
+    [Fact]
+    public async Task Wrong_password_fails_and_a_second_tenancy_is_asked_for_without_touching_the_session()
+    {
+        var wrong = await Get<LoginViewModel>().LoginAsync(Alice("wrong"));
+        var sam = await Get<LoginViewModel>().LoginAsync(new LoginModel { UserName = "sam", Password = "sam-acme-pass" });
+
+        Assert.False(wrong!.Success);
+        Assert.True(sam!.Result.RequiresTenancySelection);
+        Assert.Equal(AppFixture.AliceId, Get<IUserProfileRepository>().GetUserId());
+    }
+
+    [Fact]
+    public async Task Desktop_token_sign_in_opens_the_session_with_the_users_name()
+    {
+        var result = await Get<LoginViewModel>().LoginWithDesktopAuthTokenAsync(new DesktopAuthTokenRequestModel { Token = AppFixture.AliceToken });
+        var main = Get<MainWindowViewModel>();
+
+        Assert.True(result!.Success);
+        Assert.True(await main.ValidateUserAsync());
+        Assert.Equal("Alice Archer", main.UserFullName);
+    }
+
+    [Fact]
+    public async Task Logout_empties_the_local_stores_and_the_saved_session()
+    {
+        var userInfo = (await AppDataHelper.LoadAsync()).UserInfo;
+        try
+        {
+            _app.OnUi(async () =>
+            {
+                await Get<MainWindowViewModel>().Logout();
+                return true;
+            });
+
+            Assert.Empty(Get<IUserProfileRepository>().GetUserProfile());
+            Assert.Null(Get<ISettingRepository>().GetSettings());
+            Assert.Empty(Get<IProjectRepository>().GetAllProjects());
+            Assert.Null((await AppDataHelper.LoadAsync()).UserInfo);
+            Assert.False(await Get<MainWindowViewModel>().ValidateUserAsync());
+        }
+        finally
+        {
+            await SignAliceInAgainAsync(userInfo);
+        }
+    }
+
+    /// <summary>Signs alice in as the login window does, then reloads what the dashboard loads after it.</summary>
+    private async Task SignAliceInAgainAsync(UserInfo userInfo)
+    {
+        await Get<LoginViewModel>().LoginAsync(Alice());
+        await Get<MainWindowViewModel>().ValidateUserAsync();
+        _app.OnUi(async () =>
+        {
+            var dashboard = Get<DashboardViewModel>();
+            await dashboard.LoadProjects();
+            await dashboard.LoadTrackerSettingsAsync();
+            return true;
+        });
+        var appData = await AppDataHelper.LoadAsync();
+        appData.UserInfo = userInfo;
+        await AppDataHelper.SaveAsync(appData, immediate: true);
+    }
+
+    /// <summary>
+    /// Puts back the session as the start left it (the token file's tagged token), which the start's
+    /// checks read: with no stored profile, the main window takes the session from CommonConsts.
+    /// </summary>
+    public void Dispose()
+    {
+        CommonConsts.DesktopAuthToken = _startToken;
+        Get<IUserProfileRepository>().ClearUserProfile();
+        Get<MainWindowViewModel>().ValidateUserAsync().GetAwaiter().GetResult();
+    }
+}
