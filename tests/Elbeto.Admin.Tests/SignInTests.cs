@@ -83,6 +83,34 @@ public class SignInTests : IDisposable
         }
     }
 
+    [Fact]
+    public async Task After_logout_another_users_sign_in_reaches_the_server_with_the_new_token()
+    {
+        var userInfo = (await AppDataHelper.LoadAsync()).UserInfo;
+        try
+        {
+            _app.OnUi(async () =>
+            {
+                await Get<MainWindowViewModel>().Logout();
+                return true;
+            });
+            await Get<LoginViewModel>().LoginWithDesktopAuthTokenAsync(new DesktopAuthTokenRequestModel { Token = "BOB-DESKTOP-TOKEN" });
+            var main = Get<MainWindowViewModel>();
+
+            Assert.True(await main.ValidateUserAsync());
+            Assert.StartsWith("Bob", main.UserFullName);
+        }
+        finally
+        {
+            _app.OnUi(async () =>
+            {
+                await Get<MainWindowViewModel>().Logout();
+                return true;
+            });
+            await SignAliceInAgainAsync(userInfo);
+        }
+    }
+
     /// <summary>Signs alice in as the login window does, then reloads what the dashboard loads after it.</summary>
     private async Task SignAliceInAgainAsync(UserInfo userInfo)
     {

@@ -64,9 +64,13 @@ public class MainWindowViewModel
         }
 
         SharedTimer.userId = userId;
-        CommonConsts.UserId = userId;
-        CommonConsts.DesktopAuthToken = token;
-        APIRequestHelper.DesktopAuthToken = token;
+        // A session the start already applied with this token keeps its version tag.
+        if (CommonConsts.UserId != userId || CommonConsts.DesktopAuthToken.Split("#VF-TRK#")[0] != token.Split("#VF-TRK#")[0])
+        {
+            CommonConsts.UserId = userId;
+            CommonConsts.DesktopAuthToken = token;
+            APIRequestHelper.DesktopAuthToken = token;
+        }
 
         string? name = profile.GetValueOrDefault("Name")?.ToString();
         string? surname = profile.GetValueOrDefault("Surname")?.ToString();

@@ -53,15 +53,23 @@ namespace Elbeto.Admin.Base.Helper
             // Reading before any value is set inserts and returns an empty string, which
             // AddHeadersOnce treats as having no token.
             get => _headers.GetOrAdd(nameof(DesktopAuthToken), "");
-            // Replaces any stored value; it reaches requests only when AddHeadersOnce next copies
-            // it into the client's headers.
-            set => _headers.AddOrUpdate(nameof(DesktopAuthToken), value, (_, _) => value);
+            // Replaces any stored value and drops the header sent so far; the new value reaches
+            // requests when AddHeadersOnce next copies it into the client's headers.
+            set
+            {
+                _headers.AddOrUpdate(nameof(DesktopAuthToken), value, (_, _) => value);
+                HttpClient.DefaultRequestHeaders.Remove("VF-API-KEY");
+            }
         }
 
         public static string CompanyToken
         {
             get => _headers.GetOrAdd(nameof(CompanyToken), "");
-            set => _headers.AddOrUpdate(nameof(CompanyToken), value, (_, _) => value);
+            set
+            {
+                _headers.AddOrUpdate(nameof(CompanyToken), value, (_, _) => value);
+                HttpClient.DefaultRequestHeaders.Remove("VF-COMPANY-TOKEN");
+            }
         }
 
         /// <summary>
