@@ -4,7 +4,10 @@
  * the Avalonia application opens its main window from the host's services.
  */
 using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Elbeto.Admin.Base;
 using Elbeto.Admin.Base.Enums;
 using Elbeto.Admin.Base.Helper;
@@ -29,6 +32,9 @@ public class Program : ProgramBootstrapper
             Console.WriteLine("Application already running.");
             return;
         }
+        // Ctrl+C and SIGTERM stop the host through its console lifetime; they end the window too.
+        Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(() =>
+            Dispatcher.UIThread.Post(() => (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Shutdown()));
         BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
     }
 

@@ -1,12 +1,19 @@
 /*
- * Sign in and out through the login window's view model and the main window's view model, against
- * the stand-in server. Each test leaves alice signed in with the session the start gave her.
+ * Sign in and out through the login window and its view model and the main window and its view
+ * model, against the stand-in server. Each test leaves alice signed in with the session the start
+ * gave her.
  */
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Media;
+using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using Elbeto.Admin.Base;
 using Elbeto.Admin.Base.Dtos;
 using Elbeto.Admin.Base.Helper;
 using Elbeto.Admin.Desktop.Avalonia;
+using Elbeto.Admin.Desktop.Avalonia.Common;
 using Elbeto.Admin.Desktop.Avalonia.Helpers;
 using Elbeto.Admin.Desktop.Avalonia.Models.Authentication;
 using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
@@ -38,8 +45,18 @@ public class SignInTests : IDisposable
     }
 
     [Fact]
-    public async Task Wrong_password_fails_and_a_second_tenancy_is_asked_for_without_touching_the_session()
+    public async Task Empty_fields_are_marked_a_wrong_password_fails_and_a_second_tenancy_is_asked_for_without_touching_the_session()
     {
+        _app.OnUi(() =>
+        {
+            var login = Get<LoginView>();
+            login.Show();
+            login.GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string == DesktopTrackerMessage.Login)
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            var border = login.FindControl<TextBox>("txtUsername")!.GetVisualDescendants().OfType<Border>().Single(b => b.Name == "PART_BorderElement");
+            Assert.Equal(Color.Parse("#D13438"), ((ISolidColorBrush)border.BorderBrush).Color);
+            login.Close();
+        });
         var wrong = await Get<LoginViewModel>().LoginAsync(Alice("wrong"));
         var sam = await Get<LoginViewModel>().LoginAsync(new LoginModel { UserName = "sam", Password = "sam-acme-pass" });
 
@@ -84,13 +101,15 @@ public class SignInTests : IDisposable
     }
 
     [Fact]
-    public async Task After_logout_another_users_sign_in_reaches_the_server_with_the_new_token()
+    public async Task After_logout_another_users_sign_in_reaches_the_server_with_the_new_token_and_a_fresh_dashboard()
     {
         var userInfo = (await AppDataHelper.LoadAsync()).UserInfo;
+        var dashboard = Get<DashboardViewModel>();
         try
         {
             _app.OnUi(async () =>
             {
+                await Get<MainWindow>().NavigateToDashboard();
                 await Get<MainWindowViewModel>().Logout();
                 return true;
             });
@@ -99,6 +118,17 @@ public class SignInTests : IDisposable
 
             Assert.True(await main.ValidateUserAsync());
             Assert.StartsWith("Bob", main.UserFullName);
+
+            // His dashboard starts as on a fresh start: his own default activity, and his zero-click tenant tracks by itself.
+            _app.OnUi(async () =>
+            {
+                await Get<MainWindow>().NavigateToDashboard();
+                for (int i = 0; i < 100 && dashboard.Activity == null; i++) await Task.Delay(100);
+                return true;
+            });
+            Assert.Equal("Working on Support desk", dashboard.Activity);
+            Assert.True(SharedTimer.isZeroClickEnable);
+            Assert.True(SharedTimer.IsStart);
         }
         finally
         {

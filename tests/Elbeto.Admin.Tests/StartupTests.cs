@@ -1,7 +1,9 @@
 /*
  * The start: the program's own service provider holds every view and service, the token file signs
- * the user in and the session is kept in the encrypted app data, and a second instance stops.
+ * the user in and the session is kept in the encrypted app data, a second instance stops, and a
+ * termination signal ends the whole app.
  */
+using System.Diagnostics;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Elbeto.Admin.Base;
@@ -59,5 +61,38 @@ public class StartupTests
             Console.SetOut(console);
         }
         Assert.Contains("Application already running.", output.ToString());
+    }
+
+    [Fact]
+    public void A_termination_signal_ends_the_window_and_the_process()
+    {
+        var home = Directory.CreateTempSubdirectory("elbeto-signal-").FullName;
+        var start = new ProcessStartInfo("dotnet")
+        {
+            ArgumentList = { typeof(Program).Assembly.Location, $"--AppSettings:BaseUrl={_app.BaseUrl}" },
+            RedirectStandardOutput = true,
+            UseShellExecute = false
+        };
+        start.Environment["HOME"] = home;
+        start.Environment["XDG_DATA_HOME"] = Path.Combine(home, ".local", "share");
+        start.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+        using var app = Process.Start(start)!;
+        var windowOpened = new TaskCompletionSource();
+        app.OutputDataReceived += (_, e) =>
+        {
+            // The main window connects to the hub once it has opened.
+            if (e.Data?.Contains("Connected to SignalR Hub") == true) windowOpened.TrySetResult();
+        };
+        app.BeginOutputReadLine();
+        try
+        {
+            Assert.True(windowOpened.Task.Wait(TimeSpan.FromSeconds(60)));
+            Process.Start("kill", ["-TERM", app.Id.ToString()])!.WaitForExit();
+            Assert.True(app.WaitForExit(20000));
+        }
+        finally
+        {
+            if (!app.HasExited) app.Kill(true);
+        }
     }
 }

@@ -25,6 +25,7 @@ public static class SharedTimer
     public static event Action? LatestImageChanged;
     public static event Action? TrackerStateChanged;
     public static event Action? UpdateDetected;
+    public static event Action? SessionReset;
 
     public static string Activity { get; set; } = "";
     public static int? ProjectId { get; set; }
@@ -164,6 +165,7 @@ public static class SharedTimer
         LastActivityPopupShown = null;
         RandomTimeSlots = [];
         ClearCapturedImages();
+        SessionReset?.Invoke();
     }
 
     private static TimeSpan CaptureInterval()

@@ -296,6 +296,16 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             };
 
             Helpers.SharedTimer.LatestImageChanged += OnLatestImageChanged;
+            // After a logout the next user starts from his own default activity and tenant settings.
+            Helpers.SharedTimer.SessionReset += () =>
+            {
+                _activity = null;
+                ActivityText = null;
+                _selectedProject = null;
+                _trackerSettings = null;
+                _savedProjectId = null;
+                isTrackerAutoStarted = false;
+            };
             _trackerLogService = trackerLogService;
             _userProfileRepository = userProfileRepository;
 
