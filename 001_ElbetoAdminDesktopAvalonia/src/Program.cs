@@ -62,6 +62,7 @@ public class Program : ProgramBootstrapper
     protected override void ConfigureServices(IServiceCollection services)
     {
         InternetCheckerHelper.ConnectivityCheckUrl = Configuration["AppSettings:InternetCheckUrl"] ?? InternetCheckerHelper.ConnectivityCheckUrl;
+        IPHelper.PublicIpUrl = Configuration["AppSettings:PublicIpUrl"] ?? IPHelper.PublicIpUrl;
         ApiUrlHelper.TeamsVersionUpdateInfoUrlTest = Configuration["AppSettings:UpdateFeedUrl"] ?? "";
 
         services.AddDbServices();

@@ -262,8 +262,9 @@ app.MapPost("/admin/projects/{tenancyName}", (string tenancyName, Project projec
 
 app.MapPost("/admin/appcast", (string version) => { lock (gate) store.Seed.AppcastVersion = version; return Results.Ok(new { Version = version }); });
 
-// ---- internet check and update feed ----
+// ---- internet check, public-address lookup and update feed ----
 app.MapMethods("/generate_204", ["GET", "HEAD"], () => Results.NoContent());
+app.MapGet("/ip", (HttpContext c) => Results.Json(new { ip = c.Connection.RemoteIpAddress?.ToString() }));
 
 app.MapGet("/appcast.xml", (HttpContext c) =>
 {

@@ -59,7 +59,8 @@ public sealed class AppFixture
         new Program().RunAsync([
             $"--AppSettings:BaseUrl={BaseUrl}",
             $"--AppSettings:InternetCheckUrl={BaseUrl}/generate_204",
-            $"--AppSettings:UpdateFeedUrl={BaseUrl}/appcast.xml"
+            $"--AppSettings:UpdateFeedUrl={BaseUrl}/appcast.xml",
+            $"--AppSettings:PublicIpUrl={BaseUrl}/ip"
         ]).GetAwaiter().GetResult();
 
         Session = HeadlessUnitTestSession.StartNew(typeof(App));

@@ -1,9 +1,16 @@
 /*
  * Tracking: start and stop write encrypted tracker logs that the sync uploads and deletes, a log
- * the server rejects stays on disk, idle time switches the dashboard's tracking to idle and back,
- * and stopping logs the stop kind of the current mode.
+ * the server rejects stays on disk, No on the activity popup stops tracking unless the tenant is
+ * zero-click, idle time switches the dashboard's tracking to idle and back, and stopping logs the
+ * stop kind of the current mode.
  */
+using System.Reflection;
 using System.Text.Json;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Elbeto.Admin.Base;
 using Elbeto.Admin.Base.Dtos;
@@ -51,14 +58,26 @@ public class TrackerTests
     public async Task Start_and_stop_write_logs_that_the_sync_uploads_and_deletes()
     {
         var main = MainViewModel();
+        var dashboard = Program.Services.GetRequiredService<DashboardViewModel>();
         var before = LogsNow();
-        SharedTimer.Activity = "Writing tests";
-        await main.StartTracker();
-        await main.StopTracker(SharedTimer.GetLogforEnumForStopTimer());
+        // The chosen project stays while tracking when Home reloads the projects.
+        var written = _app.OnUi(async () =>
+        {
+            var window = Program.Services.GetRequiredService<MainWindow>();
+            await window.NavigateToDashboard();
+            Dispatcher.UIThread.RunJobs(); // lets the new dashboard view take the activity box's text first
+            dashboard.SelectedProject = dashboard.Projects.Single(p => p.Id == 2);
+            dashboard.Activity = "Writing tests";
+            await main.StartTracker();
+            window.NavigateToSettings();
+            await window.NavigateToDashboard();
+            await main.StopTracker(SharedTimer.GetLogforEnumForStopTimer());
+            return NewLogs(before);
+        });
 
-        var written = NewLogs(before);
         Assert.Equal([LogForEnum.Start, LogForEnum.Stop], written.Select(l => l.Log.LogFor));
-        Assert.All(written, l => Assert.Equal(("Writing tests", AppFixture.AliceId), (l.Log.Activity, l.Log.UserId)));
+        Assert.All(written, l => Assert.Equal(("Writing tests", AppFixture.AliceId, 2), (l.Log.Activity, l.Log.UserId, l.Log.ProjectId)));
+        Assert.All(written, l => Assert.Contains(l.Log.PublicIP, new[] { "127.0.0.1", "::1" })); // as the stand-in saw it
 
         await Task.Delay(3500); // files younger than three seconds may still be being written
         await Program.Services.GetRequiredService<ITrackerLogService>().SendTrackerLogDataToServerAsync(AppFixture.AliceId);
@@ -121,6 +140,52 @@ public class TrackerTests
             await main.StopTracker(SharedTimer.GetLogforEnumForStopTimer());
         }
     }
+
+    [Fact]
+    public async Task No_on_the_activity_popup_stops_tracking_except_on_a_zero_click_tenant()
+    {
+        var main = MainViewModel();
+        try
+        {
+            foreach (var zeroClick in new[] { true, false })
+            {
+                SharedTimer.isZeroClickEnable = zeroClick;
+                await main.StartTracker();
+                AnswerActivityPopup(main, "No");
+                Assert.Equal(zeroClick, SharedTimer.IsStart);
+            }
+        }
+        finally
+        {
+            SharedTimer.isZeroClickEnable = false;
+            if (SharedTimer.IsStart) await main.StopTracker(SharedTimer.GetLogforEnumForStopTimer());
+        }
+    }
+
+    /// <summary>
+    /// Clicks a button of the activity popup. The message box needs the desktop lifetime that the
+    /// program runs in and a headless session lacks, so one is put in for the popup's time.
+    /// </summary>
+    private void AnswerActivityPopup(MainWindowViewModel main, string answer) => _app.OnUi(async () =>
+    {
+        Window box = null;
+        using var opened = Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (window, _) => box = (Window)window);
+        var lifetime = typeof(Application).GetField("_applicationLifetime", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        lifetime.SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime());
+        try
+        {
+            var popup = main.ShowActivityPopUp();
+            await WaitFor(() => box != null);
+            var button = box.GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string == answer);
+            button.Command!.Execute(button.CommandParameter);
+            await popup;
+        }
+        finally
+        {
+            lifetime.SetValue(Application.Current, null);
+        }
+        return true;
+    });
 
     [Fact]
     public void Idle_counts_from_the_tenant_idle_time_and_only_in_the_modes_it_allows()

@@ -92,7 +92,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                     return;
                 var projectChanged = _selectedProject != null && value != null && _selectedProject.Id != value.Id;
                 _selectedProject = value;
-                _savedProjectId = value?.Id; 
+                _savedProjectId = value?.Id ?? _savedProjectId;
                 Helpers.SharedTimer.ProjectId = value?.Id;
                 if (string.IsNullOrEmpty(Activity))
                 {

@@ -94,14 +94,14 @@ public class MainWindowViewModel
 
     public Task StopTracker(LogForEnum stopKind) => SharedTimer.Stop(stopKind);
 
-    /// <summary>Asks whether the user still works on the activity; No stops tracking.</summary>
+    /// <summary>Asks whether the user still works on the activity; No stops tracking, except on a zero-click tenant.</summary>
     public async Task ShowActivityPopUp()
     {
         var answer = await Dispatcher.UIThread.InvokeAsync(() => MessageBoxManager.GetMessageBoxStandard(
             "Activity", $"Are you still working on \"{SharedTimer.Activity}\"?", ButtonEnum.YesNo, Icon.Question).ShowAsync());
         SharedTimer.LastActivityPopupShown = DateTime.UtcNow;
         SharedTimer.IsActivityPopupOpen = false;
-        if (answer == ButtonResult.No && SharedTimer.IsStart)
+        if (answer == ButtonResult.No && SharedTimer.IsStart && !SharedTimer.isZeroClickEnable)
             await StopTracker(SharedTimer.GetLogforEnumForStopTimer());
     }
 

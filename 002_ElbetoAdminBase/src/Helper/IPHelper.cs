@@ -26,6 +26,9 @@ public static class IPHelper
     private static long _lastPublicIpTicks = 0;
     private static readonly long PublicIpCacheTicks = TimeSpan.FromHours(1).Ticks;
 
+    // The JSON lookup service for the public address; the program may point it elsewhere at start.
+    public static string PublicIpUrl = "https://api.ipify.org?format=json";
+
     // Single HttpClient (reused)
     private static readonly HttpClient _httpClient = new()
     {
@@ -67,7 +70,7 @@ public static class IPHelper
 
         try
         {
-            var response = await _httpClient.GetStringAsync("https://api.ipify.org?format=json");
+            var response = await _httpClient.GetStringAsync(PublicIpUrl);
             using var doc = JsonDocument.Parse(response);
             var ip = doc.RootElement.GetProperty("ip").GetString() ?? "Unknown";
 
