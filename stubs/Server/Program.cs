@@ -20,7 +20,6 @@ using Microsoft.AspNetCore.SignalR;
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 builder.Services.AddSignalR();
-builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 var cfg = builder.Configuration;
 
 var projectDir = typeof(Seed).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "ProjectDir")?.Value ?? "";
@@ -104,10 +103,9 @@ api.MapGet("DesktopNewsAlerts/GetUnreadNewsAlerts", (HttpContext c) =>
     {
         var u = U(c);
         var read = store.ReadMarks.GetValueOrDefault(u.Profile.UserId) ?? [];
-        // The agent drops items with IsRead == false, so unread ones go out with IsRead = null.
         var items = store.TenantOf(u).NewsAlerts
             .Where(a => !read.Contains(a.Id) && (a.ValidTill is null || a.ValidTill > DateTime.Now))
-            .OrderByDescending(a => a.Id).Select(a => new { NewsAlert = a with { IsRead = null } }).ToList();
+            .OrderByDescending(a => a.Id).Select(a => new { NewsAlert = a with { IsRead = false } }).ToList();
         return Ok(new { TotalCount = items.Count, Items = items });
     }
 });

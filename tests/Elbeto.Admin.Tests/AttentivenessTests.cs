@@ -1,6 +1,7 @@
 /*
- * Attentiveness: today's slots spread over the shift, slots missed while the app was closed posted
- * as no-response, and a log kept locally after a failed post sent again by the retry.
+ * Attentiveness: today's slots spread over the shift and kept through the day's tracking, slots
+ * missed while the app was closed posted as no-response, and a log kept locally after a failed post
+ * sent again by the retry.
  */
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
@@ -59,6 +60,31 @@ public class AttentivenessTests
             Assert.Contains(ServerLogs(), l => ShownAt(l) == missed && (int)l["answerType"] == (int)AnswerTypeEnum.NoResponse);
             Assert.DoesNotContain(ServerLogs(), l => ShownAt(l) == coming);
             Assert.Equal([coming], tracker.GetUserAttentivenessTimeSlots());
+        }
+        finally
+        {
+            tracker.SaveUserAttentivenessTimeSlots(saved);
+        }
+    }
+
+    [Fact]
+    public void Todays_slots_and_sync_time_outlive_the_days_first_tracked_second()
+    {
+        var tracker = Program.Services.GetRequiredService<ITrackerRepository>();
+        var saved = tracker.GetUserAttentivenessTimeSlots();
+        var slot = Seconds(DateTime.Now.AddHours(1));
+        try
+        {
+            // A new day: the dashboard saves the slots and a sync stamps its time before the header reads the total.
+            tracker.ClearTable();
+            tracker.SaveUserAttentivenessTimeSlots([slot]);
+            tracker.InsertOrUpdateLastLogsSyncTime(DateTime.UtcNow);
+            Assert.Equal(TimeSpan.Zero, tracker.GetTrackedTimeForToday());
+            tracker.AddOrUpdateTrackedTime(DateTime.Now, TimeSpan.FromSeconds(1));
+
+            Assert.Equal([slot], tracker.GetUserAttentivenessTimeSlots());
+            Assert.NotNull(tracker.GetLastLogsSyncTime());
+            Assert.Equal(TimeSpan.FromSeconds(1), tracker.GetTrackedTimeForToday());
         }
         finally
         {

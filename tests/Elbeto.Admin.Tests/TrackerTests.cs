@@ -1,6 +1,6 @@
 /*
  * Tracking: start and stop write encrypted tracker logs that the sync uploads and deletes, a log
- * the server rejects stays on disk, No on the activity popup stops tracking unless the tenant is
+ * the server rejects stays on disk while the logs after its batch still go, No on the activity popup stops tracking unless the tenant is
  * zero-click, idle time switches the dashboard's tracking to idle and back, and stopping logs the
  * stop kind of the current mode.
  */
@@ -87,7 +87,7 @@ public class TrackerTests
     }
 
     [Fact]
-    public async Task A_log_the_server_rejects_stays_on_disk_while_the_accepted_one_goes()
+    public async Task A_log_the_server_rejects_stays_on_disk_while_the_accepted_ones_go_also_past_its_batch()
     {
         var folder = Path.Combine(LogFolder, DateTime.Now.ToString("yyyy-MM-dd"));
         Directory.CreateDirectory(folder);
@@ -98,14 +98,15 @@ public class TrackerTests
             File.WriteAllText(path, EncryptionDecryptionHelper.Encrypt(JsonSerializer.Serialize(log)));
             return path;
         }
-        var accepted = Write("accepted-" + Guid.NewGuid().ToString("N"));
         var rejected = Write("../rejected"); // the stand-in refuses a file name with a folder in it
+        await Task.Delay(50); // older, so it goes in the first batch of ten
+        var accepted = Enumerable.Range(0, 10).Select(_ => Write("accepted-" + Guid.NewGuid().ToString("N"))).ToList();
         try
         {
             await Task.Delay(3500);
             await Program.Services.GetRequiredService<ITrackerLogService>().SendTrackerLogDataToServerAsync(AppFixture.AliceId);
 
-            Assert.False(File.Exists(accepted));
+            Assert.All(accepted, f => Assert.False(File.Exists(f)));
             Assert.True(File.Exists(rejected));
         }
         finally

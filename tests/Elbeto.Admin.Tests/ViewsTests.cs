@@ -68,6 +68,11 @@ public class ViewsTests
             await view.GetNewsAlertData();
             Assert.Contains(vm.NewsAlertList, a => a.Id == id);
             Assert.Equal(vm.NewsAlertList.Count, vm.NotificationCount);
+            // The server sends its unread alerts with IsRead false; the dashboard counts them all as new.
+            var dashboard = Program.Services.GetRequiredService<DashboardViewModel>();
+            await Program.Services.GetRequiredService<DashboardView>().GetNewsAlertData();
+            Assert.Contains(dashboard.NewsAlertList, a => a.Id == id);
+            Assert.Equal(dashboard.NewsAlertList.Count, dashboard.NewNewsAlertCount);
 
             await vm.selecteNewsAlertId(id);
             Assert.True(await view.UpdateNewsAlertsReadStatusAsync([id]));

@@ -1,7 +1,7 @@
 /*
  * Refreshes the local project table from the server once a day. ExecuteAsync waits on a 24-hour
- * periodic timer, so the first refresh happens a day after the host starts, and each tick launches
- * SyncProjects without waiting for it. SyncProjects does nothing when no user id is stored or the
+ * periodic timer, so the first refresh happens a day after the host starts, and each tick awaits
+ * SyncProjects and logs its failure. SyncProjects does nothing when no user id is stored or the
  * internet check fails. It logs the user out on an unauthorized reply and replaces the stored
  * projects with a non-empty server list.
  */
@@ -11,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Elbeto.Admin.Base.Dtos;
 using Elbeto.Admin.Base.Helper;
+using Elbeto.Admin.Base.Services;
 using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Projects;
 using Elbeto.Admin.Desktop.Avalonia.ViewModels;
@@ -38,15 +39,15 @@ namespace Elbeto.Admin.Desktop.Avalonia.BackgroundServices
             using var timer = new PeriodicTimer(TimeSpan.FromHours(24));
 
 
-            while (await timer.WaitForNextTickAsync())
+            while (await timer.WaitForNextTickAsync(stoppingToken))
             {
-                // Returns to the loop at its first await, so the loop goes back to waiting while
-                // the sync is still running.
-                SyncProjects();
+                // A failed sync is logged and the next day's tick still comes.
+                try { await SyncProjects(); }
+                catch (Exception ex) { LoggerService.LogToDesktopAuditFile("Project sync failed", ex); }
             }
         }
 
-        private async void SyncProjects()
+        private async Task SyncProjects()
         {
             // A stored user id of 0 skips the sync entirely.
             if (_userProfileRepository.GetUserId() == 0)

@@ -1,7 +1,7 @@
 /*
  * Once a day, replaces the locally stored tracker settings with the server's copy. From the same
  * response it also stores the granted permissions and the current user profile when they are
- * present. The timer loop starts SyncSettings without waiting for it, and the first run comes a
+ * present. The timer loop awaits SyncSettings and logs its failure, and the first run comes a
  * day after the host starts.
  */
 using Microsoft.Extensions.Hosting;
@@ -9,6 +9,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Elbeto.Admin.Base.Helper;
+using Elbeto.Admin.Base.Services;
 using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Settings;
 
@@ -38,7 +39,8 @@ namespace Elbeto.Admin.Desktop.Avalonia.BackgroundServices
                 // passes through the catch below.
                 while (await timer.WaitForNextTickAsync(stoppingToken))
                 {
-                    SyncSettings();
+                    try { await SyncSettings(); }
+                    catch (Exception ex) { LoggerService.LogToDesktopAuditFile("Settings sync failed", ex); }
                 }
             }
             catch (Exception ex)
@@ -50,7 +52,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.BackgroundServices
         /// <summary>
         /// Does nothing when the stored user id is 0 or the internet check fails.
         /// </summary>
-        private async void SyncSettings()
+        private async Task SyncSettings()
         {
             if (_userProfileRepository.GetUserId() == 0)
             {

@@ -3,9 +3,9 @@
  * time, the last log-sync time and a JSON list of attention-check slots. Every read looks only at
  * today's local row, so values stored under another date are never returned.
  * GetTrackedTimeForToday also acts as the day rollover. When today's row has no tracked time, it
- * empties the whole table and seeds a zero row, and AddOrUpdateTrackedTime calls it before adding
- * time. Each method catches and logs its own errors, and the getters return zero, null or an empty
- * list instead of throwing.
+ * removes the rows of other days and seeds today's zero, keeping today's sync time and slots, and
+ * AddOrUpdateTrackedTime calls it before adding time. Each method catches and logs its own errors,
+ * and the getters return zero, null or an empty list instead of throwing.
  */
 namespace Elbeto.Admin.Desktop.Avalonia.Repository;
 
@@ -79,15 +79,14 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
             }
 
             this._logger.Logger.Warn($"[{nameof(this.GetTrackedTimeForToday)}] No record for today. Resetting table.");
-            // Truncate removes every row, not only older days, so a row for today that holds a
-            // sync time or slots but no TrackedTime is removed too; the new row starts with only
-            // Date and a zero TrackedTime.
-            this._db.Truncate(tableName);
-            this._db.Insert(tableName, new Dictionary<string, object>
+            // Only the rows of other days go; a row for today that holds a sync time or slots but
+            // no TrackedTime keeps them and gets a zero TrackedTime.
+            this.ClearOtherDays(todayDate);
+            this._db.InsertOrUpdate(tableName, new Dictionary<string, object>
         {
             { "Date", todayDate },
             { "TrackedTime", TimeSpan.Zero.ToString() },
-        });
+        }, new List<string> { "Date" });
 
             return TimeSpan.Zero;
         }
@@ -121,6 +120,15 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
     }
 
     /// <summary>
+    /// Removes the rows of every date but the given one.
+    /// </summary>
+    private void ClearOtherDays(string date)
+    {
+        foreach (var row in this._db.GetAll(Table, new List<string> { "Date" }).Where(r => r["Date"]?.ToString() != date))
+            this._db.Delete(Table, new Dictionary<string, object> { { "Date", row["Date"] } });
+    }
+
+    /// <summary>
     /// Adds addedTime to the stored total. The date argument only supplies the Date key for the
     /// write; the total it adds to is always read from today's local row. Example: a stored
     /// 01:30:00 plus 00:05:00 writes 01:35:00.
@@ -133,12 +141,12 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
             var existingTime = this.GetTrackedTimeForToday();
 
             // A zero total, whether it came from the reset in GetTrackedTimeForToday or from a row
-            // that really holds 00:00:00, clears the table and writes a zero row for the given
-            // date.
+            // that really holds 00:00:00, clears the other days' rows and writes a zero total for
+            // the given date, keeping that date's sync time and slots.
             if (existingTime == TimeSpan.Zero)
             {
                 this._logger.Logger.Warn($"[{nameof(this.AddOrUpdateTrackedTime)}] New day detected. Clearing table and starting at zero.");
-                this.ClearTable();
+                this.ClearOtherDays(todayDate.ToString("yyyy-MM-dd"));
                 this.UpsertTrackedTime(todayDate, TimeSpan.Zero);
             }
 

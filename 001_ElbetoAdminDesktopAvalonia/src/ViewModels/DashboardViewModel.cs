@@ -249,7 +249,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
 
         public event EventHandler TotalTrackedTimeUpdated;
 
-        public int NewNewsAlertCount => NewsAlertList.Count(a => !(!a.IsRead ?? false));
+        public int NewNewsAlertCount => NewsAlertList.Count(a => !(a.IsRead ?? false));
 
         private PeriodicTimer _trackedTimeTimer;
         private readonly Repository.IRepository.ITrackerRepository _trackerRepository;

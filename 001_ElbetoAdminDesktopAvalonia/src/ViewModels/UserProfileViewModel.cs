@@ -36,7 +36,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(UserProfileData)));
             }
         }
-        public int NewNewsAlertCount =>NewsAlertList.Count(a => a.IsRead != false);
+        public int NewNewsAlertCount =>NewsAlertList.Count(a => a.IsRead != true);
         // The navigation bar's dot binds this name with this view model as its DataContext.
         public int NotificationCount => NewNewsAlertCount;
 
@@ -146,9 +146,8 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             {
                 Id = newsAlertId,
                 Title = title,
-                Description = description
-                // IsRead stays null, as the server sends unread alerts; false is what the list and
-                // NewNewsAlertCount leave out.
+                Description = description,
+                IsRead = false
             });
         }
 
@@ -176,7 +175,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             }
 
             return (allAlerts
-                .Where(a => a.IsRead != false)
+                .Where(a => a.IsRead != true)
                 .OrderByDescending(a => a.Id)
                 .ToList(),false);
         }

@@ -40,7 +40,7 @@ public class AppService : IAppService, IApiService
 
         try
         {
-            var result = JsonSerializer.Deserialize<ApiResponseWrapper<List<NameValueDto>>>(await response.Content.ReadAsStringAsync());
+            var result = JsonSerializer.Deserialize<ApiResponseWrapper<List<NameValueDto>>>(await response.Content.ReadAsStringAsync(), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
             if (result?.Result != null)
             {
                 _logger.Logger.Info($"Received {result.Result.Count} apps from server.");

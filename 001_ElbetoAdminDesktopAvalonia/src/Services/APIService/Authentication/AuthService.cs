@@ -155,10 +155,9 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Authentication
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                // Unlike the password login, no case-insensitive options are passed, so JSON
-                // property names must match the model's property names exactly in case.
+                // As in the password login, JSON property names match the model's in any case.
                 var result = JsonSerializer.Deserialize<AuthenticateApiResponseModel<AuthenticateResultModel>>(
-                    await response.Content.ReadAsStringAsync());
+                    await response.Content.ReadAsStringAsync(), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 
                 _logger.Logger.Info("Login with desktop token succeeded.");
                 return result;

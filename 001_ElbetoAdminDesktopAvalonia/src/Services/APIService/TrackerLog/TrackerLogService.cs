@@ -109,9 +109,9 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.TrackerLog
                         }
                     }
 
-                    // When the server rejects some files, the pending set is replaced by only
-                    // those rejected entries, so the next pass retries them; reported paths that
-                    // are not keys here are ignored.
+                    // When the server rejects some files, only the batch's accepted entries leave
+                    // the pending set, so the next pass retries the rejected ones beside the rest;
+                    // reported paths that are not keys here are ignored.
                     if (batchResult.FailedFilePaths.Any())
                     {
                         var failedData = new Dictionary<string, TrackerLogDTO>();
@@ -119,7 +119,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.TrackerLog
                         {
                             if (remainingData.ContainsKey(failedPath)) failedData[failedPath] = remainingData[failedPath];
                         }
-                        remainingData = failedData;
+                        foreach (var item in currentBatch) if (!failedData.ContainsKey(item.Key)) remainingData.Remove(item.Key);
                     }
                     else
                     {

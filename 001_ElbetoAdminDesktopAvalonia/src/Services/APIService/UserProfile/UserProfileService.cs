@@ -44,10 +44,9 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.UserProfile
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         var json = await response.Content.ReadAsStringAsync();
-                        // Uses the default serializer options, so JSON property names must match
-                        // the model's casing exactly, unlike the settings and project calls, which
-                        // read case-insensitively.
-                        var result = JsonSerializer.Deserialize<AuthenticateApiResponseModel<UserProfileDetailsDto>?>(json);
+                        // Reads property names case-insensitively, as the settings and project
+                        // calls do.
+                        var result = JsonSerializer.Deserialize<AuthenticateApiResponseModel<UserProfileDetailsDto>?>(json, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
                         
                         _logger.Logger.Info("User profile received from API");
                         return (result?.Result, false);
