@@ -64,10 +64,12 @@ public abstract class ProgramBootstrapper
             LoggerService.LogToDesktopAuditFile("Startup configuration completed.");
 
             var appData = await AppDataHelper.LoadAsync();
-            // A saved company URL overrides the appsettings BaseUrl that BuildHost assigned.
+            // A saved company URL overrides the appsettings BaseUrl that BuildHost assigned, and
+            // the token file's company token goes with it, as after the login that saved it.
             if (!string.IsNullOrWhiteSpace(appData.CompanyApiUrl))
             {
                 ApiUrlHelper.BaseUrlTest = appData.CompanyApiUrl;
+                APIRequestHelper.CompanyToken = TryReadTokenFile()?.CompanyToken ?? "";
                 LoggerService.LogToDesktopAuditFile("Loaded saved company URL: " + appData.CompanyApiUrl);
             }
 

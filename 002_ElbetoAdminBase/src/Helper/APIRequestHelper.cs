@@ -277,8 +277,10 @@ namespace Elbeto.Admin.Base.Helper
         /// <summary>
         /// Runs on every authenticated call and adds each header only when its source value is
         /// non-empty and the header is not yet present, because DefaultRequestHeaders.Add appends a
-        /// second value rather than replacing the one already there.
+        /// second value rather than replacing the one already there. Callers run it one at a time,
+        /// because the shared header collection is not thread-safe.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static void AddHeadersOnce()
         {
             if (!string.IsNullOrEmpty(DesktopAuthToken) && !HttpClient.DefaultRequestHeaders.Contains("VF-API-KEY"))

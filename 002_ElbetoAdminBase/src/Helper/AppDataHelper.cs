@@ -3,7 +3,7 @@
  * stands in when the file is missing or unreadable. Loading decrypts and deserializes the file,
  * refreshes the cached copy and hands back a separate clone. Saving skips data whose hash code
  * matches the cache, refreshes the cache, and writes to disk at most once per two seconds unless
- * an immediate write is requested.
+ * an immediate write is requested; a save inside that window writes the latest data at its end.
  */
 using System;
 using System.IO;
@@ -70,11 +70,13 @@ public static class AppDataHelper
         _cachedData = DeepClone(data);
         DateTime now = DateTime.UtcNow;
 
-        // For example, after a write at t=0 s, a normal save at t=1.5 s only updates the cache,
-        // one at t=2 s or later writes again, and immediate=true always writes.
+        // For example, after a write at t=0 s, a normal save at t=1.5 s waits until t=2 s and then
+        // writes the latest cached data, one at t=2 s or later writes at once, and immediate=true
+        // always writes.
         if (!immediate && (now - _lastSave) < _minSaveInterval)
         {
-            return;
+            await Task.Delay(_minSaveInterval - (now - _lastSave));
+            data = _cachedData;
         }
         await Task.Run(async () =>
         {

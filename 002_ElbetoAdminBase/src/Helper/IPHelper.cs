@@ -24,7 +24,7 @@ public static class IPHelper
     private static string? _cachedLocalIp = null;
     private static string? _cachedPublicIp = null;
     private static long _lastPublicIpTicks = 0;
-    private static readonly long PublicIpCacheTicks = TimeSpan.FromHours(1).Ticks;
+    private static readonly long PublicIpCacheTicks = (long)TimeSpan.FromHours(1).TotalSeconds * Stopwatch.Frequency;
 
     // The JSON lookup service for the public address; the program may point it elsewhere at start.
     public static string PublicIpUrl = "https://api.ipify.org?format=json";

@@ -105,10 +105,10 @@ namespace Elbeto.Admin.Base.OSLinux
 
         private static string GetCpuCores()
         {
-            // grep -c prints the number of lines starting with "processor". Both empty output (the
-            // file could not be read) and a count of "0" fall back to lscpu, where awk takes the
-            // last field of the per-socket core line.
-            var cores = SafeExecute("grep -c '^processor' /proc/cpuinfo");
+            // lscpu -p lists one line per logical CPU with its core and socket, so the distinct
+            // pairs count the physical cores. Both empty output and a count of "0" fall back to
+            // lscpu's summary, where awk takes the last field of the per-socket core line.
+            var cores = SafeExecute("lscpu -p=CORE,SOCKET | grep -v '^#' | sort -u | wc -l");
             if (string.IsNullOrWhiteSpace(cores) || cores.Trim() == "0")
             {
                 cores = SafeExecute("lscpu | grep '^Core(s) per socket' | awk '{print $NF}'");
@@ -194,9 +194,9 @@ namespace Elbeto.Admin.Base.OSLinux
         private static List<RAMDesktopInfo> ParseLshwRamSlots(string raw)
         {
             var result = new List<RAMDesktopInfo>();
-            // Splitting on the "*-bank" marker gives one chunk per memory bank. Any text before
-            // the first marker also forms a chunk and goes through the same checks.
-            var blocks = raw.Split("*-bank", StringSplitOptions.RemoveEmptyEntries);
+            // Splitting on the "*-bank" marker gives one chunk per memory bank. The text before
+            // the first marker (firmware, caches, the memory node) is no bank and is skipped.
+            var blocks = raw.Split("*-bank", StringSplitOptions.RemoveEmptyEntries).Skip(1);
 
             foreach (var block in blocks)
             {
@@ -283,7 +283,7 @@ namespace Elbeto.Admin.Base.OSLinux
             var result = new List<RAMSpeedDesktopInfo>();
             // This uses the same bank split and the same size check as ParseLshwRamSlots. The two
             // lists therefore cover the same banks in the same order.
-            var blocks = raw.Split("*-bank", StringSplitOptions.RemoveEmptyEntries);
+            var blocks = raw.Split("*-bank", StringSplitOptions.RemoveEmptyEntries).Skip(1);
 
             foreach (var block in blocks)
             {
@@ -360,8 +360,8 @@ namespace Elbeto.Admin.Base.OSLinux
         private static List<DriveSerialDesktopInfo> GetDriveSerials()
         {
             // -d lists whole disks without their partitions, -e 7 excludes devices with major
-            // number 7 (loop devices), and -n drops the header row.
-            var raw = SafeExecute("lsblk -d -e 7 -o NAME,MODEL,SERIAL -n 2>/dev/null");
+            // number 7 (loop devices), -n drops the header row, and -r writes raw columns.
+            var raw = SafeExecute("lsblk -d -e 7 -o NAME,MODEL,SERIAL -n -r 2>/dev/null");
             var result = new List<DriveSerialDesktopInfo>();
 
             if (string.IsNullOrWhiteSpace(raw))
@@ -375,19 +375,20 @@ namespace Elbeto.Admin.Base.OSLinux
             var lines = raw.Split('\n', StringSplitOptions.RemoveEmptyEntries);
             foreach (var line in lines)
             {
-                // Columns are whitespace-delimited: NAME MODEL SERIAL
-                var cols = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (cols.Length == 0) continue;
+                // Columns are single-space-delimited: NAME MODEL SERIAL. An empty value stays an
+                // empty column, and a space inside a value is written as \x20.
+                var cols = line.Split(' ');
+                if (cols[0] == "") continue;
 
                 result.Add(new DriveSerialDesktopInfo
                 {
-                    Model = cols.Length > 1 ? cols[1] : "Unknown",
-                    SerialNumber = cols.Length > 2 ? cols[2] : "Unknown"
+                    Model = cols.Length > 1 && cols[1] != "" ? cols[1].Replace("\\x20", " ") : "Unknown",
+                    SerialNumber = cols.Length > 2 && cols[2] != "" ? cols[2].Replace("\\x20", " ") : "Unknown"
                 });
             }
 
-            // A line made only of spaces splits into no columns and is skipped. If every line is
-            // like that, the placeholder list is returned.
+            // A line made only of spaces has no name and is skipped. If every line is like that,
+            // the placeholder list is returned.
             return result.Count > 0
                 ? result
                 : new List<DriveSerialDesktopInfo>
@@ -438,11 +439,11 @@ namespace Elbeto.Admin.Base.OSLinux
             if (deviceName != null && deviceName.Any(c => !char.IsLetterOrDigit(c) && c != '-' && c != '_'))
                 return "Unknown";
 
-            // The glob matches the disk node and its partition nodes, e.g. sda, sda1 and sda2.
-            // tail keeps df's last row and awk prints its fourth column, the available space in
-            // human-readable form. The doubled braces produce literal braces for awk inside the
-            // interpolated string.
-            var output = SafeExecute($"df -h /dev/{deviceName}* 2>/dev/null | tail -1 | awk '{{print $4}}'");
+            // lsblk lists the available bytes of each mounted filesystem on the disk and its
+            // partitions; awk sums them and numfmt writes the sum in human-readable form. A disk
+            // with nothing mounted gives no output. The doubled braces produce literal braces for
+            // awk inside the interpolated string.
+            var output = SafeExecute($"lsblk -b -n -o FSAVAIL /dev/{deviceName} 2>/dev/null | awk '$1 {{s+=$1}} END {{if (s) printf \"%.0f\", s}}' | numfmt --to=iec");
             return !string.IsNullOrWhiteSpace(output) ? output.Trim() : "Unknown";
         }
 
@@ -450,7 +451,8 @@ namespace Elbeto.Admin.Base.OSLinux
         private static List<GPUDesktopInfo> GetGpuInfo()
         {
             // Sources 1 to 3 are fallbacks for one another. Sources 4 and 5 run every time, and
-            // their entries are added alongside whatever the earlier steps found.
+            // their entries are added alongside whatever the earlier steps found, except cards
+            // those steps already listed.
             var gpus = new List<GPUDesktopInfo>();
 
             // --- 1. lspci ---
@@ -506,7 +508,8 @@ namespace Elbeto.Admin.Base.OSLinux
 
             // --- 4. NVIDIA-specific: nvidia-smi ---
             var nvidiaSmi = SafeExecute("nvidia-smi --query-gpu=name,memory.total --format=csv,noheader 2>/dev/null");
-            if (!string.IsNullOrWhiteSpace(nvidiaSmi))
+            // lspci lists every NVIDIA card already, with its memory from GetGpuMemory.
+            if (!string.IsNullOrWhiteSpace(nvidiaSmi) && !gpus.Any(g => g.Name.Contains("NVIDIA", StringComparison.OrdinalIgnoreCase)))
             {
                 foreach (var line in nvidiaSmi.Split('\n', StringSplitOptions.RemoveEmptyEntries))
                 {
@@ -542,14 +545,18 @@ namespace Elbeto.Admin.Base.OSLinux
         }
 
         /// <summary>
-        /// The first non-blank source wins. head -1 keeps only the first card's memory line.
+        /// The first non-blank source wins. nvidia-smi answers only for an NVIDIA card, with the
+        /// line whose model the lspci name contains, else the first card's line.
         /// </summary>
         private static string GetGpuMemory(string gpuName)
         {
             // Try nvidia-smi first (best source for NVIDIA VRAM)
-            var nvidiaSmi = SafeExecute("nvidia-smi --query-gpu=memory.total --format=csv,noheader 2>/dev/null | head -1");
-            if (!string.IsNullOrWhiteSpace(nvidiaSmi))
-                return nvidiaSmi.Trim();
+            var nvidiaSmi = gpuName.Contains("NVIDIA", StringComparison.OrdinalIgnoreCase)
+                ? SafeExecute("nvidia-smi --query-gpu=name,memory.total --format=csv,noheader 2>/dev/null").Split('\n', StringSplitOptions.RemoveEmptyEntries)
+                : [];
+            var nvidiaLine = nvidiaSmi.FirstOrDefault(l => gpuName.Contains(l.Split(',')[0].Replace("NVIDIA", "").Trim(), StringComparison.OrdinalIgnoreCase)) ?? nvidiaSmi.FirstOrDefault();
+            if (nvidiaLine != null && nvidiaLine.Contains(','))
+                return nvidiaLine.Split(',')[1].Trim();
 
             // Try sysfs for AMD/Intel
             var vram = SafeExecute("cat /sys/class/drm/card0/device/mem_info_vram_total 2>/dev/null");

@@ -34,8 +34,9 @@ public class BatchedFileWriter : IDisposable
             var fileName = $"{today:yyyy-MM-dd}.txt";
             var path = Path.Combine(_logsDirectory, fileName);
 
-            // Re-open file for next day
+            // Re-open file for next day; a failed open leaves no writer, so the next batch retries
             _writer?.Dispose();
+            _writer = null;
             _writer = new StreamWriter(path, append: true, Encoding.UTF8, bufferSize: 8192);
         }
     }
