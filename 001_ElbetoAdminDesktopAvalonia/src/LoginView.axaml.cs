@@ -190,9 +190,8 @@ namespace Elbeto.Admin.Desktop.Avalonia
 
             if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
-                // This captures the active window, normally this login window, before the new
-                // window is activated and takes focus. If no window is active, nothing is closed.
-                var current = desktop.Windows.FirstOrDefault(w => w.IsActive);
+                // This login window is the one to close, whichever window is active.
+                var current = this;
 
                 var newMain = _provider.GetRequiredService<MainWindow>();
 

@@ -155,6 +155,8 @@ public partial class UserAttentivenessView : Window
     private async void Submit_Click(object sender, RoutedEventArgs e)
     {
         Close();
+        // Stopping the timer keeps a later tick from also reporting a missed check.
+        _countdownTimer?.Stop();
         AnswerTypeEnum result;
         // Empty or non-numeric text fails TryParse, so no log entry is sent.
         if (int.TryParse(_txtAnswer.Text, out int userAnswer))
@@ -171,9 +173,6 @@ public partial class UserAttentivenessView : Window
                 ActivityType = resolveAttentiveness,
             };
             await _viewModel.SubmitAsync(dto);
-
-            // Stopping the timer keeps a later tick from also reporting a missed check.
-            _countdownTimer?.Stop();
         }
     }
 }

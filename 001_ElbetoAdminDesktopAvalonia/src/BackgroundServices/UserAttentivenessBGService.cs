@@ -26,7 +26,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.BackgroundServices
 
             // If a retry takes longer than 30 minutes, the next wait returns at once, because
             // PeriodicTimer merges missed ticks into one.
-            while (await timer.WaitForNextTickAsync())
+            while (await timer.WaitForNextTickAsync(stoppingToken))
             {
                 await _userAttentivenessViewModel.RetryUnsubmittedLogsAsync();
             }

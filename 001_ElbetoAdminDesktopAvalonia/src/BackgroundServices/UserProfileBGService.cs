@@ -8,6 +8,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Elbeto.Admin.Base.Helper;
+using Elbeto.Admin.Base.Services;
 using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.UserProfile;
 using Elbeto.Admin.Desktop.Avalonia.ViewModels;
@@ -31,11 +32,11 @@ namespace Elbeto.Admin.Desktop.Avalonia.BackgroundServices
         {
             using var timer = new PeriodicTimer(TimeSpan.FromHours(24));
 
-            while (await timer.WaitForNextTickAsync())
+            while (await timer.WaitForNextTickAsync(stoppingToken))
             {
-                // The returned task is not awaited, so the loop goes back to waiting while the
-                // sync runs.
-                SyncUserProfile();
+                // A failed sync is logged and the next day's tick still comes.
+                try { await SyncUserProfile(); }
+                catch (Exception ex) { LoggerService.LogToDesktopAuditFile("User profile sync failed", ex); }
             }
         }
 

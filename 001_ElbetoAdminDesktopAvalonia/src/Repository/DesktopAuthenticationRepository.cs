@@ -93,9 +93,8 @@ namespace Elbeto.Admin.Desktop.Avalonia.Repository
                 { "UserId", userId },
                 { "Token", token }
             };
-            // Rows are matched on UserId and Token together, so a row counts as existing only when
-            // both values are equal.
-            _db.InsertOrUpdate(DesktopAuthenticationTableName, record, new List<string> { "UserId", "Token" });
+            // Rows are matched on UserId, so a new token of the same user replaces the old one.
+            _db.InsertOrUpdate(DesktopAuthenticationTableName, record, new List<string> { "UserId" });
             _logger.Logger.Info("Authentication saved/updated successfully");
         }
 

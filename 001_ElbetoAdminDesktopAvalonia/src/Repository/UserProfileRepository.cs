@@ -30,8 +30,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Repository
 
         private string DesktopUserProfileTableName = DesktopTrackerVariable.DesktopUserProfileTable;
         /// <summary>
-        /// The same list is passed as the key columns when saving and as the columns read by
-        /// GetUserProfile, so a new column has to be added here and in
+        /// The columns read by GetUserProfile, so a new column has to be added here and in
         /// CreateDesktopUserProfileTable.
         /// </summary>
         private List<string> ColumnList =new List<string> { "UserId", "Name", "Surname", "EmailAddress", "PhoneNumber", "Timezone", "TenancyName", "ShiftStartTime", "ShiftEndTime", "AppLogo", "DesktopAuthToken" };
@@ -127,7 +126,8 @@ namespace Elbeto.Admin.Desktop.Avalonia.Repository
                 { "AppLogo", trackerUserProfileModel.AppLogo },
                 { "DesktopAuthToken", trackerUserProfileModel.DesktopAuthToken }
             };
-            _db.InsertOrUpdate(DesktopUserProfileTableName, item, ColumnList);
+            // Matching on UserId alone makes a new save of the same user update that user's row.
+            _db.InsertOrUpdate(DesktopUserProfileTableName, item, new List<string> { "UserId" });
 
             _logger.Logger.Info("UserProfile saved successfully.");
         }
