@@ -82,11 +82,7 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
             // Only the rows of other days go; a row for today that holds a sync time or slots but
             // no TrackedTime keeps them and gets a zero TrackedTime.
             this.ClearOtherDays(todayDate);
-            this._db.InsertOrUpdate(tableName, new Dictionary<string, object>
-        {
-            { "Date", todayDate },
-            { "TrackedTime", TimeSpan.Zero.ToString() },
-        }, new List<string> { "Date" });
+            this.UpsertTrackedTime(DateTime.Now.Date, TimeSpan.Zero);
 
             return TimeSpan.Zero;
         }
