@@ -59,12 +59,16 @@ public partial class SettingsView : UserControl, INotifyPropertyChanged
         DataContext = _SettingsViewModel;
         _SettingsViewModel.GetTrackerSettings();
 
-        SharedTimer.UpdateDetected += () =>
+        Action onUpdateDetected = () =>
         {
             // Post queues the notification on the UI thread, so bindings update there whichever
             // thread raised UpdateDetected.
             Dispatcher.UIThread.Post(() => Notify(nameof(IsUpdateAvailable)));
         };
+        // Only the shown view listens, so a view dropped at logout is released; coming back
+        // re-reads the flag an update may have set meanwhile.
+        AttachedToVisualTree += (_, _) => { SharedTimer.UpdateDetected += onUpdateDetected; onUpdateDetected(); };
+        DetachedFromVisualTree += (_, _) => SharedTimer.UpdateDetected -= onUpdateDetected;
     }
 
     private async void Sync_Settings_Click(object sender, RoutedEventArgs e)

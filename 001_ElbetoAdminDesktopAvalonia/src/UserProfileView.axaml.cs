@@ -24,6 +24,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
         public readonly UserProfileViewModel _userProfileViewModel;
         public readonly MainWindowViewModel _mainWindowViewModel;
         private readonly INavigationService _navigator;
+        private System.Collections.Specialized.NotifyCollectionChangedEventHandler? _emptyStateHandler;
 
         public bool IsSelected { get; set; }
 
@@ -57,7 +58,10 @@ namespace Elbeto.Admin.Desktop.Avalonia
             void UpdateEmptyState() => _ = model.NewsAlertList.Count;
 
             UpdateEmptyState();
-            model.NewsAlertList.CollectionChanged += (_, __) => UpdateEmptyState();
+            // The previous load's handler is replaced, not joined by another.
+            model.NewsAlertList.CollectionChanged -= _emptyStateHandler;
+            _emptyStateHandler = (_, __) => UpdateEmptyState();
+            model.NewsAlertList.CollectionChanged += _emptyStateHandler;
         }
 
         private async Task GetProfileUserData()

@@ -735,6 +735,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
 
             if (imageBytes == null && sysImage == null)
             {
+                foreach (var shot in Screenshots) shot.Bitmap.Dispose();
                 Screenshots.Clear();
                 LatestScreenshot = null;
                 SelectedIndex = -1;
