@@ -264,9 +264,9 @@ namespace Elbeto.Admin.Desktop.Avalonia
         #endregion
         public async Task GetNewsAlertData()
         {
-            var (allNewsAlertList, hasError) = await _userProfileViewModel.GetAllNewsAlertAsync();
-            // On error the existing alerts stay as they were.
-            if (hasError)
+            var (allNewsAlertList, isLogoutRequired) = await _userProfileViewModel.GetAllNewsAlertAsync();
+            // When logout is required the existing alerts stay as they were.
+            if (isLogoutRequired)
                 return;
 
             // Clears the list and refills it item by item, so bound views see it empty before the

@@ -70,10 +70,10 @@ namespace Elbeto.Admin.Desktop.Avalonia
             // base64 so both cases share the decode below.
             if (string.IsNullOrWhiteSpace(appLogo))
             {
-                using var dialog = AssetLoader.Open(new Uri("avares://Elbeto.Admin.Desktop.Avalonia/Resources/Images/elbeto_logo.png"));
+                using var logoStream = AssetLoader.Open(new Uri("avares://Elbeto.Admin.Desktop.Avalonia/Resources/Images/elbeto_logo.png"));
                 using var memoryStream = new MemoryStream();
 
-                dialog.CopyTo(memoryStream);
+                logoStream.CopyTo(memoryStream);
                 appLogo = Convert.ToBase64String(memoryStream.ToArray());
             }
             // A logo string that is not valid base64 makes FromBase64String throw.

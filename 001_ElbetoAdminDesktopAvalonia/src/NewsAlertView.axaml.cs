@@ -61,9 +61,9 @@ namespace Elbeto.Admin.Desktop.Avalonia
         }
         private async Task RefreshNewsAlerts()
         {
-            var (filteredData, error) = await _userProfileViewModel.GetAllNewsAlertAsync();
-            // On error the existing list is left as it was.
-            if (error == true)
+            var (filteredData, isLogoutRequired) = await _userProfileViewModel.GetAllNewsAlertAsync();
+            // When logout is required the existing list is left as it was.
+            if (isLogoutRequired)
                 return;
 
             // Clearing and refilling keeps the same NewsAlertList instance instead of replacing

@@ -139,10 +139,10 @@ namespace Elbeto.Admin.Desktop.Avalonia
         /// </summary>
         private async Task RefreshNewsAlerts()
         {
-            var (newsAlerts, isNetworkIssue) = await _userProfileViewModel.GetAllNewsAlertAsync();
+            var (newsAlerts, isLogoutRequired) = await _userProfileViewModel.GetAllNewsAlertAsync();
 
-            // On a network problem the list that is already shown stays untouched.
-            if (isNetworkIssue)
+            // When logout is required the list that is already shown stays untouched.
+            if (isLogoutRequired)
                 return;
 
             _userProfileViewModel.NewsAlertList.Clear();
@@ -162,7 +162,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
         public async void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
             if (sender is CheckBox cb && cb.Tag is int id)
-                await _userProfileViewModel.selecteNewsAlertId(id);
+                await _userProfileViewModel.SelectNewsAlertId(id);
         }
 
         public async void CheckBox_Unchecked(object sender, RoutedEventArgs e)

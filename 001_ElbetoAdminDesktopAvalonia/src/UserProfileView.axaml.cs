@@ -103,7 +103,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
                     await _userProfileViewModel.RemoveNewsAlertId(id);
                     return;
                 }
-                await _userProfileViewModel.selecteNewsAlertId(id);
+                await _userProfileViewModel.SelectNewsAlertId(id);
             }
         }
         public async void CheckBox_Unchecked(object sender, RoutedEventArgs e)

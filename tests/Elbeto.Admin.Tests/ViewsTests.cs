@@ -74,7 +74,7 @@ public class ViewsTests
             Assert.Contains(dashboard.NewsAlertList, a => a.Id == id);
             Assert.Equal(dashboard.NewsAlertList.Count, dashboard.NewNewsAlertCount);
 
-            await vm.selecteNewsAlertId(id);
+            await vm.SelectNewsAlertId(id);
             Assert.True(await view.UpdateNewsAlertsReadStatusAsync([id]));
             Assert.DoesNotContain(vm.NewsAlertList, a => a.Id == id);
             Assert.Empty(vm.SelectedNewsAlertIds);

@@ -10,11 +10,11 @@ namespace Elbeto.Admin.Desktop.Avalonia.Helpers;
 public static class DialogHelper
 {
     /// <summary>Waits delayMilliseconds, then shows the box until the user closes it.</summary>
-    public static async Task DisplayMessage(string message, string title, MessageTypeEnum dmsg, int delayMilliseconds = 0)
+    public static async Task DisplayMessage(string message, string title, MessageTypeEnum messageType, int delayMilliseconds = 0)
     {
         if (delayMilliseconds > 0) await Task.Delay(delayMilliseconds);
 
-        var icon = dmsg switch
+        var icon = messageType switch
         {
             MessageTypeEnum.Error => Icon.Error,
             MessageTypeEnum.Warning => Icon.Warning,

@@ -127,8 +127,8 @@ namespace Elbeto.Admin.Desktop.Avalonia.Repository
 
             // Reads every row and takes the first, whereas GetAuthentication takes the latest row,
             // so the two can disagree when more than one row exists.
-            var userId = _db.GetAll(DesktopAuthenticationTableName, new List<string> { "UserId" });
-            if (userId == null || userId.Count == 0)
+            var rows = _db.GetAll(DesktopAuthenticationTableName, new List<string> { "UserId" });
+            if (rows == null || rows.Count == 0)
             {
                 _logger.Logger.Warn("No UserId found");
                 // 0 stands for no signed-in user.
@@ -138,7 +138,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Repository
             _logger.Logger.Info("UserId record found");
             // UserId is stored as TEXT, so Convert.ToInt64 parses the string; for example "42"
             // gives 42, and non-numeric text throws FormatException here.
-            return Convert.ToInt64(userId.FirstOrDefault()!["UserId"]);
+            return Convert.ToInt64(rows.FirstOrDefault()!["UserId"]);
         }
 
         public void LogoutAndClearData()

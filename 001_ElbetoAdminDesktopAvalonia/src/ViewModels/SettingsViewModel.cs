@@ -170,7 +170,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                 _logger.Logger.Info("Settings synced & saved via SignalR");
                 await Dispatcher.UIThread.InvokeAsync(async () =>
                 {
-                    _ = Dispatcher.UIThread.InvokeAsync(() => DisplayMessage(title: "Settings Sync", message: "Tracker Settings Synced Successfully", dmsg: MessageTypeEnum.Success));
+                    _ = Dispatcher.UIThread.InvokeAsync(() => DisplayMessage(title: "Settings Sync", message: "Tracker Settings Synced Successfully", messageType: MessageTypeEnum.Success));
                 });
             }
         }

@@ -151,7 +151,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             });
         }
 
-        public async Task selecteNewsAlertId(int newsAlertId)
+        public async Task SelectNewsAlertId(int newsAlertId)
         {
             _selectednewsAlertIds.Add(newsAlertId);
         }
@@ -163,7 +163,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
 
         public async Task<(List<NewsAlertDto>?newsAlertList,bool isLogoutRequired)> GetAllNewsAlertAsync()
         {
-            var (allAlerts, isLogoutRequired) = await _newsAlertService.GetllNewsAlertAsync();
+            var (allAlerts, isLogoutRequired) = await _newsAlertService.GetAllNewsAlertAsync();
             if(isLogoutRequired)
             {
                 _logger.Logger.Warn("Logout required while fetching news alerts");

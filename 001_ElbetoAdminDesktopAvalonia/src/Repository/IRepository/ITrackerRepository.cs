@@ -17,7 +17,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Repository.IRepository
         DateTime? GetLastLogsSyncTime();
         void SaveUserAttentivenessTimeSlots(List<DateTime> timeSlots);
         List<DateTime> GetUserAttentivenessTimeSlots();
-        void RemoveUsedUserAttentivenessSlots(DateTime usedSlots);
+        void RemoveUsedUserAttentivenessSlots(DateTime usedSlot);
     }
 
 }

@@ -10,7 +10,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.NewsAlert
 {
     public interface INewsAlertService : IApiService
     {
-        Task<(List<NewsAlertDto> Data, bool unauthorized)> GetllNewsAlertAsync();
+        Task<(List<NewsAlertDto> Data, bool unauthorized)> GetAllNewsAlertAsync();
         Task<bool> MarkAlertsAsReadAsync(List<long> alertIds);
     }
 }

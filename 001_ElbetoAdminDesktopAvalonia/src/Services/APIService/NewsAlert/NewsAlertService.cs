@@ -14,7 +14,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.NewsAlert
 {
     public class NewsAlertService : INewsAlertService, IApiService
     {
-        public async Task<(List<NewsAlertDto>? Data, bool unauthorized)> GetllNewsAlertAsync()
+        public async Task<(List<NewsAlertDto>? Data, bool unauthorized)> GetAllNewsAlertAsync()
         {
             var resp = await APIRequestHelper.GetAPI( ApiUrlHelper.AvaloniaUrls.NewsAlert.GetUnreadNewsAlerts,
                 DesktopTrackerMessage.NewsAlertNotfound);

@@ -45,7 +45,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.TrackerLog
 
                 if (allTrackingData.Any())
                 {
-                    var (allSuccessful, uploadedRecordsCount) = await ProcessBatchesAsync(allTrackingData);
+                    var (allSuccessful, remainingCount) = await ProcessBatchesAsync(allTrackingData);
 
 
                     if (allSuccessful)
@@ -58,7 +58,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.TrackerLog
                         // The second value from ProcessBatchesAsync is the count still pending,
                         // not the count uploaded: with 25 collected and 3 left, 3 < 25 gives true;
                         // with 25 left the result stays false.
-                        if (uploadedRecordsCount < allTrackingData.Count)
+                        if (remainingCount < allTrackingData.Count)
                         {
 
                             hasSyncedAnyFile = true;
@@ -79,7 +79,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.TrackerLog
         /// Works on a copy, so the caller's dictionary is untouched; each pass takes the first
         /// batchSize entries, and the loop ends when nothing is pending or after 100 passes.
         /// </summary>
-        private async Task<(bool success, int processedRecords)> ProcessBatchesAsync(Dictionary<string, TrackerLogDTO> allTrackingData, int batchSize = 10)
+        private async Task<(bool success, int remainingCount)> ProcessBatchesAsync(Dictionary<string, TrackerLogDTO> allTrackingData, int batchSize = 10)
         {
             var remainingData = new Dictionary<string, TrackerLogDTO>(allTrackingData);
             var batchNumber = 1;
