@@ -190,9 +190,6 @@ namespace Elbeto.Admin.Desktop.Avalonia
 
             if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
-                // This login window is the one to close, whichever window is active.
-                var current = this;
-
                 var newMain = _provider.GetRequiredService<MainWindow>();
 
                 // The new window becomes the main window and is shown before the old one closes.
@@ -201,7 +198,8 @@ namespace Elbeto.Admin.Desktop.Avalonia
                 newMain.Show();
                 newMain.Activate();
 
-                current?.Close();
+                // This login window is the one to close, whichever window is active.
+                Close();
             }
         }
 

@@ -110,10 +110,9 @@ public partial class MainWindow : Window
             };
 
             // compute initial value
-            string totalTrackedTimeString = _dashboardViewModel.LoadTrackedTime().ToString(@"hh\:mm\:ss");
             // The hh\:mm\:ss format shows only the hours part of the span, so 1 h 5 min 9 s
             // becomes 01:05:09 and 26 h 5 min 9 s becomes 02:05:09.
-            Header.TotalTrackedTimeText = totalTrackedTimeString;
+            Header.TotalTrackedTimeText = _dashboardViewModel.LoadTrackedTime().ToString(@"hh\:mm\:ss");
 
             Header.SetViewModel(_userProfileViewModel);
             NavigationBar.DataContext = _userProfileViewModel;

@@ -68,8 +68,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
         {
             // When the session has ended, the main window logs out and UserProfileData keeps its
             // previous value.
-            var (response, logoutRequired) = await _userProfileViewModel.GetUserProfile();
-            var data = response;
+            var (data, logoutRequired) = await _userProfileViewModel.GetUserProfile();
             if (logoutRequired)
             {
                 _mainWindowViewModel.Logout();
@@ -116,8 +115,7 @@ namespace Elbeto.Admin.Desktop.Avalonia
 
         public async Task GetNewsAlertData()
         {
-            var (response, logoutRequired) = await _userProfileViewModel.GetAllNewsAlertAsync();
-            var data = response;
+            var (data, logoutRequired) = await _userProfileViewModel.GetAllNewsAlertAsync();
             if (logoutRequired)
             {
                 // When logout is required, the current alert list stays as it was.

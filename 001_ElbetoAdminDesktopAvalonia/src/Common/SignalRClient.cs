@@ -35,7 +35,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Common
         /// Read once when the object is built, so the hub address is fixed for every connection
         /// this instance creates.
         /// </summary>
-        private readonly string _apiUrl = Convert.ToString(ApiUrlHelper.AvaloniaUrls.SignalR.SignalRConnectionAPI);
+        private readonly string _apiUrl = ApiUrlHelper.AvaloniaUrls.SignalR.SignalRConnectionAPI;
 
         private SystemConfigurationViewModel _systemConfigurationViewModel;
         private IUserProfileRepository _userProfileRepository;
@@ -95,7 +95,6 @@ namespace Elbeto.Admin.Desktop.Avalonia.Common
                 // thread without waiting, because the profile view model feeds bound controls.
                 Dispatcher.UIThread.Post(() =>
                 {
-                    var newsAlertVm = new NewsAlertViewModel(newsAlertId, title, description, isDashboardHit: true, _newsAlertService);
                     _userProfileViewModel.AddNewsAlert(newsAlertId, title, description);
                 });
             });

@@ -56,12 +56,11 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
     {
         try
         {
-            string tableName = Table;
             // DateTime.Now makes today the local calendar day, and this yyyy-MM-dd string is the
             // Date key every read and write in this class matches on.
             var todayDate = DateTime.Now.Date.ToString("yyyy-MM-dd");
             var records = this._db.GetByPredicate(
-                tableName,
+                Table,
                 new List<string> { "TrackedTime" },
                 "Date = @Date",
                 new Dictionary<string, object> { { "Date", todayDate } }
@@ -104,8 +103,7 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
     {
         try
         {
-            string tableName = Table;
-            this._db.Truncate(tableName);
+            this._db.Truncate(Table);
             this._logger.Logger.Warn($"[{nameof(this.ClearTable)}] All records cleared from 'TrackerProperties'.");
         }
         catch (Exception ex)
@@ -173,7 +171,7 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
                 { "TrackedTime", trackedTime.ToString() }
             };
 
-            this._db.InsertOrUpdate("TrackerProperties", trackedTimeRecord, new List<string> { "Date" });
+            this._db.InsertOrUpdate(Table, trackedTimeRecord, new List<string> { "Date" });
             this._logger.Logger.Info($"[{nameof(this.UpsertTrackedTime)}] Date={date:yyyy-MM-dd}, Time={trackedTime}");
         }
         catch (Exception ex)
@@ -256,7 +254,7 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
             { "UserAttentivenessTimeSlots", serialized },
         };
 
-            this._db.InsertOrUpdate("TrackerProperties", record, new List<string> { "Date" });
+            this._db.InsertOrUpdate(Table, record, new List<string> { "Date" });
 
             this._logger.Logger.Info($"[{nameof(this.SaveUserAttentivenessTimeSlots)}] Saved {timeSlots.Count} time slots.");
         }
@@ -329,7 +327,7 @@ public class TrackerRepository : ITrackerRepository, IDbOnlyService
             { "UserAttentivenessTimeSlots", serialized },
         };
 
-            this._db.InsertOrUpdate("TrackerProperties", record, new List<string> { "Date" });
+            this._db.InsertOrUpdate(Table, record, new List<string> { "Date" });
 
             this._logger.Logger.Info($"[{nameof(this.RemoveUsedUserAttentivenessSlots)}] Removed slot {usedSlot}, Remaining {updatedSlots.Count}");
         }

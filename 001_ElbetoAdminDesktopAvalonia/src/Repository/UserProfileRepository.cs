@@ -172,10 +172,9 @@ namespace Elbeto.Admin.Desktop.Avalonia.Repository
         {
             _logger.Logger.Info("Fetching latest UserProfile");
 
-            var columns = ColumnList;
             // GetLatest gives one row as a dictionary; when it is empty, an empty dictionary is
             // returned rather than null, so callers check Count.
-            var data = _db.GetLatest(DesktopUserProfileTableName, columns);
+            var data = _db.GetLatest(DesktopUserProfileTableName, ColumnList);
 
             if (data.Count == 0)
             {

@@ -448,8 +448,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
                     {
                         if (IsActivityChanged) 
                         { 
-                            var nowDate = DateTime.Now;
-                            ActivityTrackedTime = nowDate.Date.AddSeconds(0); // Reset time
+                            ActivityTrackedTime = DateTime.Now.Date; // Reset time
                             await Helpers.SharedTimer.Stop(Helpers.SharedTimer.CurrentAppMode); 
                             await Helpers.SharedTimer.Start(Helpers.SharedTimer.CurrentAppMode); 
                             IsActivityChanged = false;

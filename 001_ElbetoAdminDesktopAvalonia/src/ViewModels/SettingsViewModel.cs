@@ -101,15 +101,13 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
         {
             _logger.Logger.Info("Syncing settings from server");
 
-            var (settingsResponse, isForceLogout) = await _authService.GetTrackerSettingsAsync();
+            var (serverSettings, isForceLogout) = await _authService.GetTrackerSettingsAsync();
 
             if (isForceLogout)
             {
                 _mainWindowViewModel.Logout();
                 return null;
             }
-
-            var serverSettings = settingsResponse;
 
             if (serverSettings != null)
             {

@@ -226,10 +226,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.ViewModels
             List<long> alertIds = new List<long>() { alertId }; 
 
             // Call API
-            var success = await _newsAlertService.MarkAlertsAsReadAsync(alertIds);
-
-
-            return success;
+            return await _newsAlertService.MarkAlertsAsReadAsync(alertIds);
         }
         public async Task<bool> MarkAllNewsAlertsAsReadAsync(IEnumerable<int> alertIds)
         {

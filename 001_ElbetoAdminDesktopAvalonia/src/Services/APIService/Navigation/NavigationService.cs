@@ -43,7 +43,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Navigation
             var view = _viewCache.GetOrAdd(viewType, type =>
             {
                 _logger.Logger.Info($"Creating view (once): {type.Name}");
-                return (Control)_serviceProvider.GetRequiredService<TView>();
+                return _serviceProvider.GetRequiredService<TView>();
             });
 
             _logger.Logger.Info($"Navigating to view: {viewType.Name}");
@@ -60,7 +60,7 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.Navigation
             var view = _viewCache.GetOrAdd(viewType, type =>
             {
                 _logger.Logger.Info($"Creating view (once): {type.Name}");
-                return (Control)_serviceProvider.GetRequiredService<TView>();
+                return _serviceProvider.GetRequiredService<TView>();
             });
 
             _logger.Logger.Info($"Navigating to view: {viewType.Name}");

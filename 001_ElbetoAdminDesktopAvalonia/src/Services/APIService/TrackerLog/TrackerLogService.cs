@@ -315,11 +315,9 @@ namespace Elbeto.Admin.Desktop.Avalonia.Services.APIService.TrackerLog
                         .Where(file => (currentTime - File.GetCreationTime(file)) > threshold)
                         .ToArray();
 
-                    var orderedFiles = filePaths
+                    return filePaths
                         .OrderBy(f => File.GetCreationTime(f))
                         .ToArray();
-
-                    return orderedFiles;
                 }
                 return Array.Empty<string>();
             }
