@@ -118,8 +118,6 @@ public abstract class ProgramBootstrapper
             {
                 Configuration = context.Configuration;
 
-                var settings = Path.Combine(context.HostingEnvironment.ContentRootPath, "appsettings.json");
-
                 // A missing BaseUrl becomes an empty string; RunAsync may later replace it with
                 // the saved or login-returned company URL.
                 ApiUrlHelper.BaseUrlTest = Configuration["AppSettings:BaseUrl"] ?? "";

@@ -121,8 +121,7 @@ namespace Elbeto.Admin.Base.Helper
             string? json = model == null ? null : JsonSerializer.Serialize(model, _jsonOptions);
             HttpContent? content = model == null ? null : new StringContent(json!, _utf8NoBom, "application/json");
 
-            HttpResponseMessage response = await ExecutePostAsync(apiURL, content, message);
-            return response;
+            return await ExecutePostAsync(apiURL, content, message);
         }
 
         /// <summary>

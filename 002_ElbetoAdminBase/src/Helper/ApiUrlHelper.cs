@@ -74,11 +74,7 @@ namespace Elbeto.Admin.Base.Helper
         /// </summary>
         public static string BatchTrackerLogAPI => GetRootUrl() + "/api/services/app/desktoplitetrackeractivitylog/batchcreatetrackerdata";
 
-        /// <summary>
-        /// Despite the name, this returns the endpoint URL for logging in with a tenant secret key,
-        /// not a token value.
-        /// </summary>
-        public static string DesktopAuthToken => GetRootUrl() + "/api/TokenAuth/LoginWithTenantSecretKey";
+        public static string LoginWithTenantSecretKeyAPI => GetRootUrl() + "/api/TokenAuth/LoginWithTenantSecretKey";
 
         public static string GetTrackerSettingsAPI => GetRootUrl() + "/api/services/app/desktoplitetenantsettings/gettrackersettings";
 
@@ -201,6 +197,6 @@ namespace Elbeto.Admin.Base.Helper
                 public const string TermAndCondition = "https://www.company.example/terms-and-conditions/";
                 public const string Support = "https://www.company.example/contact-us/";
             }
-        };
+        }
     }
 }

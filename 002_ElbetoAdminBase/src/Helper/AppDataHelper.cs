@@ -38,10 +38,9 @@ public static class AppDataHelper
             string encrypted = await reader.ReadToEndAsync();
             string json = EncryptionDecryptionHelper.Decrypt(encrypted);
 
-            AppData? data = JsonSerializer.Deserialize<AppData>(json);
             // A file holding the JSON literal null deserializes to null, so this falls back to a
             // default AppData.
-            AppData result = data ?? new AppData();
+            AppData result = JsonSerializer.Deserialize<AppData>(json) ?? new AppData();
 
             _cachedData = DeepClone(result);
             return DeepClone(result);

@@ -96,7 +96,7 @@ namespace Elbeto.Admin.Base.Helper
         /// </summary>
         public static bool IsBrowser(KnownApps app)
         {
-            return (app != KnownApps.None) && (app != KnownApps.None);
+            return app != KnownApps.None;
         }
     }
 }

@@ -18,7 +18,7 @@ internal static class DesktopAuthHelper
     {
         var response = await APIRequestHelper.PostAnonymousAPI(
             new { AuthToken = authToken, CompanyToken = companyToken, MachineName = machineName },
-            ApiUrlHelper.DesktopAuthToken,
+            ApiUrlHelper.LoginWithTenantSecretKeyAPI,
             "Login with desktop token failed");
         if (response.StatusCode != HttpStatusCode.OK) return null;
 
