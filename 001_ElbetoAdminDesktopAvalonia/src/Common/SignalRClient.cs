@@ -10,7 +10,6 @@
  */
 using Elbeto.Admin.Desktop.Avalonia.Repository.IRepository;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService;
-using Elbeto.Admin.Desktop.Avalonia.Services.APIService.NewsAlert;
 using Elbeto.Admin.Desktop.Avalonia.Services.APIService.Navigation;
 using Elbeto.Admin.Desktop.Avalonia.ViewModels;
 using Avalonia.Controls;
@@ -40,18 +39,16 @@ namespace Elbeto.Admin.Desktop.Avalonia.Common
         private SystemConfigurationViewModel _systemConfigurationViewModel;
         private IUserProfileRepository _userProfileRepository;
         private SettingsViewModel _settingsViewModel;
-        private INewsAlertService _newsAlertService;
         private UserProfileViewModel _userProfileViewModel;
         private readonly INavigationService _navigator;
         private readonly DashboardViewModel _dashboardViewModel;
 
-        public SignalRClient(IUserProfileRepository userProfileRepository, SettingsViewModel settingsViewModel, SystemConfigurationViewModel systemConfigurationViewModel, INewsAlertService newsAlertService, UserProfileViewModel userProfileViewModel, INavigationService navigator, DashboardViewModel dashboardViewModel)
+        public SignalRClient(IUserProfileRepository userProfileRepository, SettingsViewModel settingsViewModel, SystemConfigurationViewModel systemConfigurationViewModel, UserProfileViewModel userProfileViewModel, INavigationService navigator, DashboardViewModel dashboardViewModel)
         {
             _dashboardViewModel = dashboardViewModel;
             _settingsViewModel = settingsViewModel;
             _userProfileRepository = userProfileRepository;
             _systemConfigurationViewModel = systemConfigurationViewModel;
-            _newsAlertService = newsAlertService;
             _userProfileViewModel = userProfileViewModel;
             _navigator = navigator;
         }
